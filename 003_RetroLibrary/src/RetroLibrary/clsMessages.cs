@@ -1,0 +1,7 @@
+namespace RetroLibrary
+{
+    // Named by the Manager's using directives; none of its members is called yet.
+    public class clsMessages
+    {
+    }
+}
