@@ -123,8 +123,8 @@ namespace LanvoBex {
                     objFD.ColumnWidth = printDlg.PrintableAreaWidth;
 
                     System.Windows.Documents.IDocumentPaginatorSource idpSource = objFD;
-                    printDlg.ShowDialog();
-                    printDlg.PrintDocument(idpSource.DocumentPaginator, "Hello WPF Printing");
+                    if (printDlg.ShowDialog() == true)
+                        printDlg.PrintDocument(idpSource.DocumentPaginator, "Hello WPF Printing");
                 }
             }
             catch (System.Exception ex) {
@@ -237,7 +237,7 @@ namespace LanvoBex {
         private void mnuTools_Dev_EncryptConn_Click(System.Object sender, System.Windows.RoutedEventArgs e) {
             string strCaption = "";
             string strMessage = "";
-            string strFile = LanvoBex.Library.clsAppSettings.appPath() + "\\RetroERSconfig.xml";
+            string strFile = LanvoBex.Library.clsAppSettings.appPath() + "\\SeldaTecconfig.xml";
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
 
             try {
@@ -304,6 +304,11 @@ namespace LanvoBex {
         private void mnuTools_SchedTask_History_Click(System.Object sender, System.Windows.RoutedEventArgs e) {
         }
 
+        // Help|Contents Menu Item
+        private void mnuHelp_Contents_Click(System.Object sender, System.Windows.RoutedEventArgs e) {
+            LanvoBex.Navigation objHelp = new LanvoBex.Navigation();
+            objHelp.Show();
+        }
         // Help|About... Menu Item
         private void mnuHelp_About_Click(System.Object sender, System.Windows.RoutedEventArgs e) {
             LanvoBex.Help.AboutBox objAbout = new LanvoBex.Help.AboutBox(this);

@@ -418,6 +418,8 @@ namespace LanvoBex
             }
             else
             {
+                if (strAuthTyp == "") getConInfo();
+
                 //verify db edition
                 blnIsExpressEd = clsConnSettings.isExpressEd(strDataSrc, "WIN", "", "");
 
@@ -757,13 +759,13 @@ namespace LanvoBex
                     string  strComponentActual = extractComponent(ex.Message);
 
                     //disable port
-                    clsConnSettings.sqlOpAccess(strDataSrc, strAuthTyp, strUsersID, strPasswrd, strComponentActual, false);
+                    clsConnSettings.sqlOpAccess(strDataSrc, (strAuthTyp == "SSPI" ? "WIN" : strAuthTyp), strUsersID, strPasswrd, strComponentActual, false);
 
                     //recursive call after opening access
                     blnSuccessThis = objCreated(blnIsExpressEd, strObjType, strObjName, strObjFriendly);
 
                     //reset port
-                    clsConnSettings.sqlOpAccess(strDataSrc, strAuthTyp, strUsersID, strPasswrd, strComponentActual, true);
+                    clsConnSettings.sqlOpAccess(strDataSrc, (strAuthTyp == "SSPI" ? "WIN" : strAuthTyp), strUsersID, strPasswrd, strComponentActual, true);
                 }
                 else if (ex.Message.IndexOf("already exists") > -1)
                 {
@@ -957,7 +959,7 @@ namespace LanvoBex
             //prepare result
             string                  strErrorTitle = "";
             string                  strErrorText = "";
-            string                  strFilename = clsAppSettings.appPath() + "\\RetroERSconfig.xml";
+            string                  strFilename = clsAppSettings.appPath() + "\\SeldaTecconfig.xml";
             XmlDocument             Doc = new XmlDocument();
 
             // Order matters here. The file is decrypted, the five connection keys are cleared, and

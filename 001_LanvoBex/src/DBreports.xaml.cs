@@ -342,7 +342,7 @@ namespace LanvoBex
                         {
                             publishItem("\\", Path.GetFileName(filePath), "DataSet", slash
                                         + sourceFolderName + slash + subFolderName, "",
-                                         strSourceHidden, true, slash + sourceFolderName, "SeldaTecdataSource", "");
+                                         strSourceHidden, true, slash + sourceFolderName + slash + subFolderName, "RetroDS", "");
                         } // END of Inner IF
 
                         strSourceHidden = "False";
@@ -948,7 +948,7 @@ namespace LanvoBex
                 // Datasets must be assigned a datasource name/path.
                 if (itemType == "DataSet")
                 {
-                    ItemReferenceData[] itemRefs = RptSvr.GetItemReferences(folderPath + "/" + strItemName, "DataSet");
+                    ItemReferenceData[] itemRefs = RptSvr.GetItemReferences(folderPath + "/" + strItemName, "DataSource");
 
                     ItemReference[] refs = new ItemReference[1];
                     ItemReference itemRef = new ItemReference();

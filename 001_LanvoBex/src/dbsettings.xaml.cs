@@ -247,7 +247,7 @@ namespace LanvoBex
 					if (cmbLocalGrps.SelectedIndex > 0) {
 						strUserResource = "Local";
 					} else {
-						tabCtrlSettings.SelectedIndex = 2;
+						tabCtrlSettings.SelectedIndex = 3;
 						blnGrpValid = false;
 						strTitle = "Windows Local Group";
 						strMessage = "Cannot save settings. A value must be selected from the Group dropdown list.\n\nSelect a group and click [OK] again. Or click [Cancel] to close without saving settings.";
@@ -259,7 +259,7 @@ namespace LanvoBex
 					if (txtDomainName.Text.Length > 0 && txtADServer.Text.Length > 0 && cmbADgrps.Text.Length > 0) {
 						strUserResource = "AD";
 					} else {
-						tabCtrlSettings.SelectedIndex = 2;
+						tabCtrlSettings.SelectedIndex = 3;
 						blnGrpValid = false;
 						strTitle = "Active Directory";
 						strMessage = "Cannot save settings. To successfully access the active directory, each of the following boxes must have a valid value:\n\n\t* Domain Name\n\t* Active Directory Server\n\t* Organizational Unit\n\nEnter valid values in each box and click [OK] again. Or click [Cancel] to close without saving settings.";
