@@ -85,7 +85,7 @@ namespace SeldaTecMgr
                     strSQLpwd = System.Runtime.InteropServices.Marshal.PtrToStringBSTR(unManagedString);
                     strSQLAcct = txtSQLAcct.Text;
                     clsDBObjects.SQLAcct = strSQLAcct;
-                    clsDBObjects.SQLpwd = strSQLpwd;
+                    clsDBObjects.SqlPassword = strSQLpwd;
 
                     foreach (Window w in Application.Current.Windows)
                     {
