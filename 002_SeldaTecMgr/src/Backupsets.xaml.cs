@@ -493,6 +493,14 @@ namespace SeldaTecMgr
         }
 
 
+        private void mnuHelp_Contents_Click(object sender, RoutedEventArgs e)
+        {
+            Navigation frmHelp = new Navigation();
+
+            frmHelp.Show();
+        }
+
+
         private void mnuHelp_About_Click(object sender, RoutedEventArgs e)
         {
             AboutBox frmAbout = new AboutBox(this);

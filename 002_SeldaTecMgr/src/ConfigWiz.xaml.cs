@@ -102,6 +102,9 @@ namespace SeldaTecMgr
             strExpireDate = dtmCurrDat.ToShortDateString();
             clsCryptos.updateShift("Expiration", strExpireDate);
 
+            //COLLECT THE SQL ACCOUNT THAT CREATE LOGIN USES
+            new DBAcct().ShowDialog();
+
             if (strAuthTyp == "") getConInfo();
 
             if (strAuthTyp == "SSPI")
@@ -448,11 +451,11 @@ namespace SeldaTecMgr
                 {
                     strExtCmp = extractComponent(sqlErr.Message);
 
-                    clsConnSettings.sqlOpAccess(strDataSrc, strAuthTyp, strUsersID, strPasswrd, strExtCmp, false);
+                    clsConnSettings.sqlOpAccess(strDataSrc, (strAuthTyp == "SSPI" ? "WIN" : strAuthTyp), strUsersID, strPasswrd, strExtCmp, false);
 
                     blnRetVal = objCreated(blnIsExpressEd, strObjType, strObjName, strObjFriendly);
 
-                    clsConnSettings.sqlOpAccess(strDataSrc, strAuthTyp, strUsersID, strPasswrd, strExtCmp, true);
+                    clsConnSettings.sqlOpAccess(strDataSrc, (strAuthTyp == "SSPI" ? "WIN" : strAuthTyp), strUsersID, strPasswrd, strExtCmp, true);
                 }
                 else if (sqlErr.Message.IndexOf("already exists") > -1)
                 {

@@ -32,6 +32,7 @@ namespace SeldaTecMgr
 
         private void btnRptsDir_Click(object sender, RoutedEventArgs e)
         {
+            this.copyToClip("IP Address", this.txtIP.Text);
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

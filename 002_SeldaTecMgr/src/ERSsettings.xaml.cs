@@ -361,10 +361,14 @@ namespace SeldaTecMgr
 
         private void btnDBMailProfile_Click(object sender, RoutedEventArgs e)
         {
+            cmbMailProf.Items.Clear();
+            popMailProf();
         }
 
         private void btnMailOp_Click(object sender, RoutedEventArgs e)
         {
+            cmbMailOps.Items.Clear();
+            popMailOps();
         }
 
         /// <summary>
@@ -500,7 +504,7 @@ namespace SeldaTecMgr
                 else
                 {
                     // Select the tab with the invalid data
-                    tabCtrlSettings.SelectedIndex = 0;
+                    tabCtrlSettings.SelectedIndex = 3;
                     blnCmdStat = false;
 
                     strTitle = "Local Group";
@@ -522,7 +526,7 @@ namespace SeldaTecMgr
                 else
                 {
                     // Select the tab with the invalid data
-                    tabCtrlSettings.SelectedIndex = 0;
+                    tabCtrlSettings.SelectedIndex = 3;
                     blnCmdStat = false;
 
                     strTitle = "Active Directory";
