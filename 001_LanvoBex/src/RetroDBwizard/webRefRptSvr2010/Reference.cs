@@ -87,21 +87,17 @@ namespace RetroDBwizard.webRefRptSvr2010
     [XmlType(Namespace = ReportingService2010.Ns)]
     public class Warning
     {
-        public string Code;
-        public string Severity;
-        public string ObjectName;
-        public string ObjectType;
         public string Message;
     }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
-    public enum ConditionEnum { Contains, Equals, In, Between }
+    public enum ConditionEnum { Contains }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
-    public enum BooleanOperatorEnum { And, Or }
+    public enum BooleanOperatorEnum { And }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
-    public enum CredentialRetrievalEnum { Prompt, Store, Integrated, None }
+    public enum CredentialRetrievalEnum { Store }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
     public class SearchCondition
@@ -117,10 +113,6 @@ namespace RetroDBwizard.webRefRptSvr2010
     [XmlType(Namespace = ReportingService2010.Ns)]
     public class CatalogItem
     {
-        public string ID;
-        public string Name;
-        public string Path;
-        public string TypeName;
     }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
@@ -167,8 +159,6 @@ namespace RetroDBwizard.webRefRptSvr2010
     public class ItemReferenceData
     {
         public string Name;
-        public string Reference;
-        public string ReferenceType;
     }
 
     [XmlType(Namespace = ReportingService2010.Ns)]
