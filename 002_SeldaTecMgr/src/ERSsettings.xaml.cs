@@ -603,6 +603,10 @@ namespace SeldaTecMgr
 
                     cmdSQL.ExecuteNonQuery();
 
+                    // The wizard creates tblERSsettings empty: add its single row before the UPDATE
+                    cmdSQL.CommandText = "IF NOT EXISTS (SELECT * FROM tblERSsettings) INSERT INTO tblERSsettings DEFAULT VALUES";
+                    cmdSQL.ExecuteNonQuery();
+
                     // This UPDATE has no WHERE clause, so it writes every row of tblERSsettings.
                     // The settings in that table are shared by all consoles, unlike the per-IP
                     // tblMGRsettings.
