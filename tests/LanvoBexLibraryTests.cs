@@ -30,6 +30,20 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void setConn_saves_a_password_with_markup_characters_as_text()
+        {
+            string strPath = TestFiles.write("SeldaTecconfig.xml",
+                "<Configuration><ERS><DataSource>SRV01</DataSource><Password></Password></ERS></Configuration>");
+
+            clsConnSettings.setConn(strPath, "Password", "p&w<1>");
+
+            XmlDocument xDoc = new XmlDocument();
+            xDoc.Load(strPath);
+            Assert.Equal("p&w<1>", xDoc.SelectSingleNode("/Configuration/ERS/Password").InnerText);
+            Assert.Equal("SRV01", xDoc.SelectSingleNode("/Configuration/ERS/DataSource").InnerText);
+        }
+
+        [Fact]
         public void getCommand_builds_the_begin_date_procedure_and_the_login()
         {
             Assert.StartsWith("CREATE PROC [dbo].[uspGet_New_BegDate](@prmUserAcct AS NVARCHAR(20))",
@@ -41,6 +55,19 @@ namespace Backend.Tests
 
             Assert.StartsWith("CREATE LOGIN [Selda]]Tec] WITH PASSWORD = N'pa''ss'", strSql);
             Assert.EndsWith("ALTER LOGIN [Selda]]Tec] ENABLE", strSql);
+        }
+
+        [Fact]
+        public void getLDAPconnector_takes_a_domain_that_ends_the_server_name_or_is_empty()
+        {
+            clsDBObjects.OrgUnit = "Users";
+            clsDBObjects.ADServer = "srv01.sales";
+
+            clsDBObjects.DomainName = "sales";
+            Assert.Equal("LDAP://srv01/CN=Users, DC=sales", clsDBObjects.getLDAPconnector());
+
+            clsDBObjects.DomainName = "";
+            Assert.Equal("LDAP://srv01.sales/CN=Users, DC=", clsDBObjects.getLDAPconnector());
         }
     }
 }

@@ -99,6 +99,12 @@ namespace Backend.Tests
 
             clsDBObjects.ADServer = "dc01";
             Assert.Equal("LDAP://dc01/CN=Users, DC=sales", clsDBObjects.getLDAPconnector());
+
+            clsDBObjects.ADServer = "srv01.sales";
+            Assert.Equal("LDAP://srv01/CN=Users, DC=sales", clsDBObjects.getLDAPconnector());
+
+            clsDBObjects.DomainName = "";
+            Assert.Equal("LDAP://srv01.sales/CN=Users, DC=", clsDBObjects.getLDAPconnector());
         }
 
         [Fact]

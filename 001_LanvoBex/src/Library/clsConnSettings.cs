@@ -87,8 +87,8 @@ namespace LanvoBex.Library
 
 
         /// <summary>
-        /// Replaces the inner XML of one element under /Configuration/ERS and saves the file. The
-        /// value is set as markup, not text, and a missing element throws a NullReferenceException.
+        /// Replaces the text of one element under /Configuration/ERS and saves the file. A missing
+        /// element throws a NullReferenceException.
         /// </summary>
         public static void setConn(string strXMLfile, string strElement, string strValue)
         {
@@ -106,7 +106,7 @@ namespace LanvoBex.Library
 
             xmlTmp.Load(strXMLfile);
             XmlNode xmlParentNode = xmlTmp.SelectSingleNode("/Configuration/ERS/" + strElement);
-            xmlParentNode.InnerXml = strValue;
+            xmlParentNode.InnerText = strValue;
             xmlTmp.Save(strXMLfile);
         } // setConn
 
@@ -178,7 +178,7 @@ namespace LanvoBex.Library
 
         /// <summary>
         /// Turns one sp_configure option on, or off when blnBlock is true. Exceptions are not
-        /// caught, and on error the connection is not closed.
+        /// caught; the connection is closed either way.
         /// </summary>
         public static void sqlOpAccess(string strSQLInstance, string strAuthType, string strSQLAcct, string strSQLpwd, string strCompoName, bool blnBlock)
         {
@@ -211,15 +211,20 @@ namespace LanvoBex.Library
             } // if blnBlock
 
             objConn.ConnectionString = strSQLQry;
-            objConn.Open();
+            try
+            {
+                objConn.Open();
 
-            objCmd.CommandText = strSQLCmd;
-            objCmd.Connection = objConn;
-            objCmd.ExecuteNonQuery();
-
-            objConn.Close();
-            objCmd.Dispose();
-            objConn.Dispose();
+                objCmd.CommandText = strSQLCmd;
+                objCmd.Connection = objConn;
+                objCmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                objConn.Close();
+                objCmd.Dispose();
+                objConn.Dispose();
+            }
         } // sqlOpAccess
     } // clsConnSettings
 }

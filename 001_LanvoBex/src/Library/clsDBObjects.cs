@@ -250,7 +250,8 @@ namespace LanvoBex.Library
                     //	Create stored procedure, uspInsert_New_Client_and_Creds
                     //***************************************************************
                     // 
-                    strRtn = "CREATE PROCEDURE [dbo].[uspInsert_New_Client_and_Creds] AS INSERT INTO tblClientCreds(UName, BackupSet, Archive, Client) SELECT '' AS UName, BackupSet, 0, Client FROM tblBackupSets WHERE Client NOT IN(SELECT Client FROM tblClientCreds) AND BackupSet NOT IN(SELECT BackupSet FROM tblClientCreds) GROUP BY BackupSet, Client UNION SELECT '' AS UName, BackupSetName AS BackupSet, 0, ScriptName AS Client FROM tblBackupReports WHERE ScriptName NOT IN(SELECT Client FROM tblClientCreds) AND BackupSetName NOT IN(SELECT BackupSet FROM tblClientCreds) GROUP BY BackupSetName, ScriptName ORDER BY Client ASC, BackupSet ASC";
+                    // grouped by backup set, so that two clients of one new set do not both get the key ('', BackupSet)
+                    strRtn = "CREATE PROCEDURE [dbo].[uspInsert_New_Client_and_Creds] AS INSERT INTO tblClientCreds(UName, BackupSet, Archive, Client) SELECT '' AS UName, BackupSet, 0, MIN(Client) AS Client FROM (SELECT '' AS UName, BackupSet, 0 AS Archive, Client FROM tblBackupSets WHERE Client NOT IN(SELECT Client FROM tblClientCreds) AND BackupSet NOT IN(SELECT BackupSet FROM tblClientCreds) GROUP BY BackupSet, Client UNION SELECT '' AS UName, BackupSetName AS BackupSet, 0 AS Archive, ScriptName AS Client FROM tblBackupReports WHERE ScriptName NOT IN(SELECT Client FROM tblClientCreds) AND BackupSetName NOT IN(SELECT BackupSet FROM tblClientCreds) GROUP BY BackupSetName, ScriptName) AS tblNew GROUP BY BackupSet ORDER BY Client ASC, BackupSet ASC";
                     break;
 
                 case "uspSAM_Account_Name":
@@ -320,13 +321,13 @@ namespace LanvoBex.Library
             string strDomain = string.Empty;
             string strLDAPCon = string.Empty;
 
-            if (intLoc > -1)
+            // An empty domain name, or one at position 0, leaves no server part before it.
+            if (intLoc > 0)
             {
-                // Expects a separator just before the domain name. A match at position 0 gives a
-                // length of -1 and Substring throws. A domain name at the very end makes the start
-                // index one past the end, which also throws.
+                // Expects a separator just before the domain name. A domain name at the very end
+                // leaves no labels after it.
                 strServer = ADServer.Substring(0, intLoc - 1);
-                strDomain = ADServer.Substring(intLoc + DomainName.Length + 1);
+                strDomain = ADServer.Substring(Math.Min(intLoc + DomainName.Length + 1, ADServer.Length));
                 strLDAPCon = "LDAP://" + strServer + "/CN=" + OrgUnit + ", DC=" + DomainName;
 
                 // Each pass adds one DC= part for each dot-separated label after the domain name.

@@ -121,15 +121,20 @@ namespace RetroLibrary
             }
 
             SQLCnn.ConnectionString = strConn;
-            SQLCnn.Open();
-            SQLCmd.CommandText = strSQLcmd;
-            SQLCmd.Parameters.AddWithValue("@CompoName", strCompoName);
-            SQLCmd.Connection = SQLCnn;
-            SQLCmd.ExecuteNonQuery();
-            SQLCnn.Close();
-
-            SQLCmd.Dispose();
-            SQLCnn.Dispose();
+            try
+            {
+                SQLCnn.Open();
+                SQLCmd.CommandText = strSQLcmd;
+                SQLCmd.Parameters.AddWithValue("@CompoName", strCompoName);
+                SQLCmd.Connection = SQLCnn;
+                SQLCmd.ExecuteNonQuery();
+                SQLCnn.Close();
+            }
+            finally
+            {
+                SQLCmd.Dispose();
+                SQLCnn.Dispose();
+            }
         }
     }
 }

@@ -379,18 +379,19 @@ namespace RetroLibrary
                     break;
 
                 // Every new row gets an empty UName and Archive 0. Because the key is (UName,
-                // BackupSet), two candidate rows with the same backup set would collide with each
-                // other.
+                // BackupSet), the candidates are grouped so that each new backup set is inserted
+                // once, with the first of its clients.
                 case "uspInsert_New_Client_and_Creds":
                     strSqlCommand = "CREATE PROCEDURE [dbo].[uspInsert_New_Client_and_Creds] " +
                                     "AS " +
 
                                     "INSERT INTO tblClientCreds(UName, BackupSet, Archive, Client) " +
+                                    "SELECT '' AS UName, BackupSet, 0, MIN(Client) AS Client FROM (" +
 
                                     "SELECT " +
                                         "'' AS UName, " +
                                         "BackupSet, " +
-                                        "0, " +
+                                        "0 AS Archive, " +
                                         "Client " +
 
                                     "FROM tblBackupSets " +
@@ -402,12 +403,13 @@ namespace RetroLibrary
                                     "SELECT " +
                                         "'' AS UName, " +
                                         "BackupSetName AS BackupSet, " +
-                                        "0, " +
+                                        "0 AS Archive, " +
                                         "ScriptName AS Client " +
 
                                     "FROM tblBackupReports " +
                                     "WHERE ScriptName NOT IN(SELECT Client FROM tblClientCreds) AND BackupSetName NOT IN(SELECT BackupSet FROM tblClientCreds) " +
                                     "GROUP BY BackupSetName, ScriptName " +
+                                    ") AS tblNew GROUP BY BackupSet " +
                                     "ORDER BY Client ASC, BackupSet ASC";
                     break;
 
@@ -591,7 +593,8 @@ namespace RetroLibrary
 
             // findout if the domain name already included in AD server name, 
             //      if so then get it out and , split them with the dot
-            if (nIndex > -1 )
+            // An empty domain, or one at the start of the name, has no server part before it.
+            if (nIndex > 0 )
             {
                 // The server part ends one character before the domain so the separating dot is
                 // dropped. With "srv01.sales.local" this yields "srv01". The rule assumes the
@@ -600,7 +603,7 @@ namespace RetroLibrary
                 // This skips the domain and the dot after it and keeps whatever suffix is left.
                 // With the same input it starts at 6 + 5 + 1 = 12 and keeps "local". If the domain
                 // is the last label, the suffix is empty and the loop below adds nothing.
-                strADdc = ADServer.Substring(nIndex + DomainName.Length + 1);
+                strADdc = ADServer.Substring(Math.Min(nIndex + DomainName.Length + 1, ADServer.Length));
 
                 strReturn = "LDAP://" + strADorg + "/CN=" + OrgUnit + ", DC=" + DomainName;
 
