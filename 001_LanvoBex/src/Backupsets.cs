@@ -987,13 +987,12 @@ namespace LanvoBex {
                     while (strBSlines.Length < intBSNwidth) {
                         strBSlines += "=";
                     }
+                    // The paragraph and its section are added once; each line below is a run in it.
                     paragraph.Inlines.Add(new System.Windows.Documents.Run(strUAHeader + " | " + strBSHeader + " | Archived\n"));
                     section.Blocks.Add(paragraph);
                     fd.Blocks.Add(section);
 
                     paragraph.Inlines.Add(new System.Windows.Documents.Run(strUAlines + "=|=" + strBSlines + "=|=========\n"));
-                    section.Blocks.Add(paragraph);
-                    fd.Blocks.Add(section);
 
                     // The report lists all rows, archived and active alike, unlike the grid, which
                     // shows one view at a time.
@@ -1022,8 +1021,6 @@ namespace LanvoBex {
                             strArch = "";
                         }
                         paragraph.Inlines.Add(new System.Windows.Documents.Run(strUAname + " | " + strBSname + " | " + strArch + "\n"));
-                        section.Blocks.Add(paragraph);
-                        fd.Blocks.Add(section);
                     } while (objDR.Read());
                     objDR.Close();
                 }

@@ -351,7 +351,7 @@ namespace LanvoBex
             // after its opening quote. The end is measured from the next single quote.
             int intPos = strMsg.IndexOf("of component '") + "of component '".Length;
             string strAns = strMsg.Substring(intPos);
-            intPos = strAns.IndexOf("'") - 1;
+            intPos = strAns.IndexOf("'");
             strAns = strAns.Substring(0, intPos);
             return strAns;
         }

@@ -227,6 +227,7 @@ namespace LanvoBex
                     {
                         //user responded (xbox "X") to stop
                         this.Close();
+                        return;
                     }
                 }
 
@@ -420,8 +421,8 @@ namespace LanvoBex
             {
                 if (strAuthTyp == "") getConInfo();
 
-                //verify db edition
-                blnIsExpressEd = clsConnSettings.isExpressEd(strDataSrc, "WIN", "", "");
+                //verify db edition, with the setup's own authentication
+                blnIsExpressEd = clsConnSettings.isExpressEd(strDataSrc, (strAuthTyp == "SSPI" ? "WIN" : "SQL"), strUsersID, strPasswrd);
 
                 //prompt user
                 resultMsgBox = System.Windows.MessageBox.Show(strTxt, strMsgCap, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
@@ -847,7 +848,7 @@ namespace LanvoBex
             // Reads the text that follows "of component '" in the SQL error message.
             string  strReply = strMsg.Substring(intIndex);
             
-            intIndex = strReply.IndexOf("'") - 1;
+            intIndex = strReply.IndexOf("'");
             strReply = strReply.Substring(0, intIndex);
 
             return strReply;
@@ -891,14 +892,15 @@ namespace LanvoBex
                 if (blnIsExpressEd == false)
                 {
                     //delete job
-                    objSQLcmd.CommandText = "EXEC msdb.dbo.sp_delete_job @job_name = N'Check_for_New_Backupsets'";
+                    objSQLcmd.CommandText = "IF EXISTS (SELECT * FROM msdb.dbo.sysjobs WHERE name = N'Check_for_New_Backupsets') EXEC msdb.dbo.sp_delete_job @job_name = N'Check_for_New_Backupsets'";
                     // The Agent job is deleted first, and only on non-Express servers, because
-                    // Express has no Agent. The login and the database follow in order.
+                    // Express has no Agent. The login and the database follow in order; a job or
+                    // login that was never created is skipped.
                     objSQLcmd.ExecuteNonQuery();
                 }
 
                 //delete login
-                objSQLcmd.CommandText = "DROP LOGIN SeldaTecUser";
+                objSQLcmd.CommandText = "IF EXISTS (SELECT * FROM sys.server_principals WHERE name = N'SeldaTecUser') DROP LOGIN SeldaTecUser";
                 // The login is dropped before the database. If the database drop fails, the login
                 // is already gone.
                 objSQLcmd.ExecuteNonQuery();

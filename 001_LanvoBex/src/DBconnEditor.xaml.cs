@@ -14,6 +14,9 @@ namespace LanvoBex
 	/// </summary>
 	public partial class DBconnEditor : Window
 	{
+		// the connection string as it was when the editor opened; Cancel puts it back
+		private string strOpenedConn = clsConnSettings.strPubConn;
+
 		public DBconnEditor()
 		{
 			InitializeComponent();
@@ -181,6 +184,7 @@ namespace LanvoBex
 
 		private void btnCancel_Click(object sender, RoutedEventArgs e)
 		{
+			clsConnSettings.strPubConn = strOpenedConn;
 			this.Close();
 		}
 
@@ -235,8 +239,6 @@ namespace LanvoBex
 			string strTitle = "Connection Test";
 			string strMsg = "";
             string strConfirm = "Test connection succeeded.";
-			// Only SqlException is caught below; any other exception from building or opening the
-			// connection reaches the caller.
 			SqlConnection sqlConn = new SqlConnection();
 
 			// test the connection
@@ -251,8 +253,8 @@ namespace LanvoBex
                 MessageBox.Show(strConfirm, strTitle,
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
-                // replace the 'master' intial catalog with 'dbsRetro' and update the conn string property
-                strConn = strConn.Replace("master", "dbsRetro");
+                // replace the 'master' intial catalog with the chosen database and update the conn string property
+                strConn = strConn.Replace("Initial Catalog=master", "Initial Catalog=" + txtDB.Text);
                 clsConnSettings.strPubConn = strConn;
 
                 btnOK.IsEnabled = true;
@@ -273,6 +275,12 @@ namespace LanvoBex
 
                     btnOK.IsEnabled = false;
                 }
+			}
+			catch (Exception ex)
+			{
+				// e.g. a malformed connection string
+				MessageBox.Show(ex.Message, strTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+				btnOK.IsEnabled = false;
 			}
 			finally
 			{

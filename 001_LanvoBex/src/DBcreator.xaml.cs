@@ -110,8 +110,7 @@ namespace LanvoBex
                 // Ensure that the database's path is specified          
                 if (txtDBpath.Text.Length > 0)
                 {
-                    createNow(txtDBpath.Text);
-
+                    if (createNow(txtDBpath.Text))
                     foreach (Window w in Application.Current.Windows)
                     {
                         if (w.GetType() == typeof(DBconfigTool))
@@ -154,9 +153,20 @@ namespace LanvoBex
         /// </summary>
         private void initCreation()
         {
-            string strDBpath = fullDBpath(strDatabase);
+            string strDBpath;
             string strCptn = "Database Exist";
             string strMsg = "The configuration tool has discovered an existing copy of the database. Because of the existing database, additional configuration is not required. The configuration tool will now exit.\n\nBe sure to install SeldaTec Manager on a client machine.";
+
+            // A wrong server name, bad credentials or an unreachable server is reported here.
+            try
+            {
+                strDBpath = fullDBpath(strDatabase);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("An unexpected error occurred in method initCreation().\n\nDESCRIPTION:\n" + ex.Message, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             if (strCurrTask == "CREATE")
             {
@@ -214,8 +224,7 @@ namespace LanvoBex
 
                 if (strPath.Length > 0)
                 {
-                    createNow(strPath);
-
+                    if (createNow(strPath))
                     foreach (Window w in Application.Current.Windows)
                     {
                         if (w.GetType() == typeof(DBconfigTool))
@@ -296,7 +305,7 @@ namespace LanvoBex
         /// Asks SQL Server, not the local machine, whether the folder exists. The check therefore
         /// uses the server's file system and the server service's rights.
         /// </summary>
-        private bool pathIsValid(string strPath)
+        private bool pathIsValid(string strPath, bool blnRetry = true)
         {
             bool blnIsValid = false;
             SqlConnection sqlConfigDB = new SqlConnection();
@@ -323,9 +332,9 @@ namespace LanvoBex
                 sqlConfigDB.ConnectionString = strConn;
                 sqlConfigDB.Open();
 
-                // The following SQL qurery uses the DIR DOS command to determine whether a folder exists (not whether a file exists)
+                // The following SQL qurery uses the IF EXIST DOS command on the folder's entries to determine whether a folder exists, even an empty one (not whether a file exists)
                 cmdConfigDB.CommandText =
-                    "DECLARE @Path VARCHAR(8000) SET @Path = 'DIR \"' + @Folder + '\" /B' " +
+                    "DECLARE @Path VARCHAR(8000) SET @Path = 'IF EXIST \"' + @Folder + '\\*\" (ECHO Found) ELSE (ECHO File Not Found)' " +
                     "CREATE TABLE #Directories(Valid VARCHAR(8000)) INSERT INTO #Directories EXEC xp_cmdshell @Path " +
                     "DECLARE @Exists SMALLINT = 0 SELECT @Exists = (SELECT COUNT(Valid) FROM #Directories WHERE Valid <> 'File Not Found' AND Valid IS NOT NULL) " +
                     "IF @Exists = 0 SELECT CAST(0 AS BIT) AS Result, 'Directory does NOT exist' AS Descrip ELSE SELECT CAST(1 AS BIT) AS Result, 'Directory does exist' AS Descrip " +
@@ -347,16 +356,15 @@ namespace LanvoBex
             catch (SqlException sqle)
             {
                 // Trap error if xp_cmdShell is not enabled on this instance of SQL Server
-                if (sqle.Message.IndexOf("SQL Server blocked access to") > -1)
+                if (blnRetry && sqle.Message.IndexOf("SQL Server blocked access to") > -1)
                 {
                     // The component name from the error text is passed to sqlOpAccess: first with
                     // false before the single retry, then with true after it.
                     strCompo = extractComponent(sqle.Message);
 
                     clsConnSettings.sqlOpAccess(strInstance, strAuthenti, strSQLAccnt, strPassword, strCompo, false);
-                    // If the retry fails again with the same error, this recurses once more in the
-                    // same way. There is no depth limit.
-                    blnIsValid = pathIsValid(strPath);
+                    // The retry is made once; if it fails again, its error is shown.
+                    blnIsValid = pathIsValid(strPath, false);
                     clsConnSettings.sqlOpAccess(strInstance, strAuthenti, strSQLAccnt, strPassword, strCompo, true);
                 }
                 else
@@ -383,9 +391,10 @@ namespace LanvoBex
         /// Creates the database, then each table, then the user, in array order. The database must
         /// come first because the table commands connect to it by name.
         /// </summary>
-        private void createNow(string strDBpath)
+        private bool createNow(string strDBpath)
         {
             bool blnIsExpressEd;
+            bool blnAllCreated = false;
             string strCptn;
             string strMsg;
             int i;
@@ -427,13 +436,17 @@ namespace LanvoBex
                         i = strArry.Length;
                 }
 
-                // The window closes whether or not every object was created.
+                // The window closes whether or not every object was created; the caller is told which.
+                blnAllCreated = (i == strArry.GetLength(0));
                 this.Close();
             }
             else
             {
+                strCptn = "Path Verification";
+                strMsg = "The folder '" + strDBpath + "' was not found on the SQL Server, or could not be checked.";
                 MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            return blnAllCreated;
         }
 
         /// <summary>
@@ -505,7 +518,7 @@ namespace LanvoBex
         /// Returns true when the object is created, already exists, or is a job on Express edition.
         /// Each failure kind is handled inside, and the method never throws.
         /// </summary>
-        private bool objCreated(bool blnIsExpressEd, string strObjType, string strObjName, string strObjPath)
+        private bool objCreated(bool blnIsExpressEd, string strObjType, string strObjName, string strObjPath, bool blnRetry = true)
         {            
             // This method returns true if the database object was successfully created
             bool blnCreated = false;
@@ -585,13 +598,13 @@ namespace LanvoBex
                     strMsg = "Failed to create stored procedure 'uspSAM_Account_Name'. Unable to access the domain's (" + clsDBObjects.DomainName + ") active directory, which is necessary to validate this stored procedure.";
                     MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
-                else if (sqle.Message.IndexOf("SQL Server blocked access to") > -1)
+                else if (blnRetry && sqle.Message.IndexOf("SQL Server blocked access to") > -1)
                 {
-                    // Trap error if xp_cmdShell is not enabled on this instance of SQL Server
+                    // Trap error if xp_cmdShell is not enabled on this instance of SQL Server; retried once
                     strCompo = extractComponent(sqle.Message);
 
                     clsConnSettings.sqlOpAccess(strInstance, strAuthenti, strSQLAccnt, strPassword, strCompo, false);
-                    blnCreated = objCreated(blnIsExpressEd, strObjType, strObjName, strObjPath);
+                    blnCreated = objCreated(blnIsExpressEd, strObjType, strObjName, strObjPath, false);
                     clsConnSettings.sqlOpAccess(strInstance, strAuthenti, strSQLAccnt, strPassword, strCompo, true);
                 }
                 else if (sqle.Message.IndexOf("already exists") > -1)
@@ -648,7 +661,7 @@ namespace LanvoBex
             int i = strMsg.IndexOf("of component '") + "of component '".Length;
             string strCompo = strMsg.Substring(i);
 
-            i = strCompo.IndexOf("'") - 1;
+            i = strCompo.IndexOf("'");
             strCompo = strCompo.Substring(0, i);
 
             return strCompo; 

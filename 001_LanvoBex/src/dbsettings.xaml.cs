@@ -279,66 +279,77 @@ namespace LanvoBex
 					}
 
 					if (blnEmailsValid && blnDaysValid) {
-						// save the database-wide settings
-						if (blnNewInstance) {
-							myDataCommand.CommandText = "INSERT INTO tblERSsettings(SQLEdition, DBMailProfile, MailOpName, MailRecips, RptMgrURL, RptSvrURL, RptDayRange) VALUES(@SQLEdition, @DBMailProfile, @MailOpName, @MailRecips, @RptMgrURL, @RptSvrURL, @RptDayRange)";
-						} else {
-							// This UPDATE has no WHERE clause, so it rewrites every row of
-							// tblERSsettings. The table is read back as a single row in
-							// getAppSettings().
-							myDataCommand.CommandText = "UPDATE tblERSsettings SET SQLEdition = @SQLEdition, DBMailProfile = @DBMailProfile, MailOpName = @MailOpName, MailRecips = @MailRecips, RptMgrURL = @RptMgrURL, RptSvrURL = @RptSvrURL, RptDayRange = @RptDayRange";
-						}
-						myDataCommand.Parameters.AddWithValue("@SQLEdition", txtSQLEdition.Text);
-						myDataCommand.Parameters.AddWithValue("@DBMailProfile", cmbMailProf.Text);
-						myDataCommand.Parameters.AddWithValue("@MailOpName", cmbMailOps.Text);
-						myDataCommand.Parameters.AddWithValue("@MailRecips", txtMailRecips.Text);
-						myDataCommand.Parameters.AddWithValue("@RptMgrURL", txtRptMgrURL.Text);
-						myDataCommand.Parameters.AddWithValue("@RptSvrURL", txtRptSvrURL.Text);
-						// validDayRange() has already accepted this text as an integer above zero,
-						// so the parse here has a number to read.
-						myDataCommand.Parameters.AddWithValue("@RptDayRange", int.Parse(txtRptDayRange.Text));
-						myConnection.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
-						myConnection.Open();
-						myDataCommand.Connection = myConnection;
-						myDataCommand.ExecuteNonQuery();
-						myConnection.Close();
-						myDataCommand.Dispose();
-						myConnection.Dispose();
+						try {
+							// save the database-wide settings
+							if (blnNewInstance) {
+								myDataCommand.CommandText = "INSERT INTO tblERSsettings(SQLEdition, DBMailProfile, MailOpName, MailRecips, RptMgrURL, RptSvrURL, RptDayRange) VALUES(@SQLEdition, @DBMailProfile, @MailOpName, @MailRecips, @RptMgrURL, @RptSvrURL, @RptDayRange)";
+							} else {
+								// This UPDATE has no WHERE clause, so it rewrites every row of
+								// tblERSsettings. The table is read back as a single row in
+								// getAppSettings().
+								myDataCommand.CommandText = "UPDATE tblERSsettings SET SQLEdition = @SQLEdition, DBMailProfile = @DBMailProfile, MailOpName = @MailOpName, MailRecips = @MailRecips, RptMgrURL = @RptMgrURL, RptSvrURL = @RptSvrURL, RptDayRange = @RptDayRange";
+							}
+							myDataCommand.Parameters.AddWithValue("@SQLEdition", txtSQLEdition.Text);
+							myDataCommand.Parameters.AddWithValue("@DBMailProfile", cmbMailProf.Text);
+							myDataCommand.Parameters.AddWithValue("@MailOpName", cmbMailOps.Text);
+							myDataCommand.Parameters.AddWithValue("@MailRecips", txtMailRecips.Text);
+							myDataCommand.Parameters.AddWithValue("@RptMgrURL", txtRptMgrURL.Text);
+							myDataCommand.Parameters.AddWithValue("@RptSvrURL", txtRptSvrURL.Text);
+							// validDayRange() has already accepted this text as an integer above zero,
+							// so the parse here has a number to read.
+							myDataCommand.Parameters.AddWithValue("@RptDayRange", int.Parse(txtRptDayRange.Text));
+							myConnection.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
+							myConnection.Open();
+							myDataCommand.Connection = myConnection;
+							myDataCommand.ExecuteNonQuery();
+							myConnection.Close();
+							myDataCommand.Dispose();
+							myConnection.Dispose();
 
-						// save the settings of this console
-						myDataCommand.Parameters.Clear();
-						if (blnNewIP) {
-							myDataCommand.CommandText = "INSERT INTO tblMGRsettings(ConsoleIP, UserResource, LocalGroup, DomainName, ADserver, ADgroup, ADsPath) VALUES(@ConsoleIP, @UserResource, @LocalGroup, @DomainName, @ADserver, @ADgroup, @ADsPath)";
-						} else {
-							// The row for this console is found by its IP address. blnNewIP, set
-							// while loading, decides between INSERT and UPDATE.
-							myDataCommand.CommandText = "UPDATE tblMGRsettings SET UserResource = @UserResource, LocalGroup = @LocalGroup, DomainName = @DomainName, ADserver = @ADserver, ADgroup = @ADgroup, ADsPath = @ADsPath WHERE ConsoleIP LIKE @ConsoleIP";
-						}
-						myDataCommand.Parameters.AddWithValue("@ConsoleIP", strLocalIP);
-						myDataCommand.Parameters.AddWithValue("@UserResource", strUserResource);
-						myDataCommand.Parameters.AddWithValue("@LocalGroup", cmbLocalGrps.Text);
-						myDataCommand.Parameters.AddWithValue("@DomainName", txtDomainName.Text);
-						myDataCommand.Parameters.AddWithValue("@ADserver", txtADServer.Text);
-						myDataCommand.Parameters.AddWithValue("@ADgroup", cmbADgrps.Text);
-						myDataCommand.Parameters.AddWithValue("@ADsPath", txtOU.Text);
-						myConnection.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
-						myConnection.Open();
-						myDataCommand.Connection = myConnection;
-						myDataCommand.ExecuteNonQuery();
-						myConnection.Close();
-						// The database name comes from the connection string after it was opened.
-						LanvoBex.Library.clsDBObjects.DBName = myConnection.Database;
-						myDataCommand.Dispose();
-						myConnection.Dispose();
+							// save the settings of this console
+							myDataCommand.Parameters.Clear();
+							if (blnNewIP) {
+								myDataCommand.CommandText = "INSERT INTO tblMGRsettings(ConsoleIP, UserResource, LocalGroup, DomainName, ADserver, ADgroup, ADsPath) VALUES(@ConsoleIP, @UserResource, @LocalGroup, @DomainName, @ADserver, @ADgroup, @ADsPath)";
+							} else {
+								// The row for this console is found by its IP address. blnNewIP, set
+								// while loading, decides between INSERT and UPDATE.
+								myDataCommand.CommandText = "UPDATE tblMGRsettings SET UserResource = @UserResource, LocalGroup = @LocalGroup, DomainName = @DomainName, ADserver = @ADserver, ADgroup = @ADgroup, ADsPath = @ADsPath WHERE ConsoleIP LIKE @ConsoleIP";
+							}
+							myDataCommand.Parameters.AddWithValue("@ConsoleIP", strLocalIP);
+							myDataCommand.Parameters.AddWithValue("@UserResource", strUserResource);
+							myDataCommand.Parameters.AddWithValue("@LocalGroup", cmbLocalGrps.Text);
+							myDataCommand.Parameters.AddWithValue("@DomainName", txtDomainName.Text);
+							myDataCommand.Parameters.AddWithValue("@ADserver", txtADServer.Text);
+							myDataCommand.Parameters.AddWithValue("@ADgroup", cmbADgrps.Text);
+							myDataCommand.Parameters.AddWithValue("@ADsPath", txtOU.Text);
+							myConnection.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
+							myConnection.Open();
+							myDataCommand.Connection = myConnection;
+							myDataCommand.ExecuteNonQuery();
+							myConnection.Close();
+							// The database name comes from the connection string after it was opened.
+							LanvoBex.Library.clsDBObjects.DBName = myConnection.Database;
+							myDataCommand.Dispose();
+							myConnection.Dispose();
 
-						LanvoBex.Library.clsDBObjects.DomainName = txtDomainName.Text;
-						LanvoBex.Library.clsDBObjects.ADServer = txtADServer.Text;
-						LanvoBex.Library.clsDBObjects.OrgUnit = cmbADgrps.Text;
-						LanvoBex.Library.clsDBObjects.SQLEdition = txtSQLEdition.Text;
-						LanvoBex.Library.clsDBObjects.MailProfile = cmbMailProf.Text;
-						LanvoBex.Library.clsDBObjects.MailOperator = cmbMailOps.Text;
-						LanvoBex.Library.clsDBObjects.MailRecipient = txtMailRecips.Text;
-						LanvoBex.Library.clsDBObjects.RptMgrURL = txtRptMgrURL.Text;
+							LanvoBex.Library.clsDBObjects.DomainName = txtDomainName.Text;
+							LanvoBex.Library.clsDBObjects.ADServer = txtADServer.Text;
+							LanvoBex.Library.clsDBObjects.OrgUnit = cmbADgrps.Text;
+							LanvoBex.Library.clsDBObjects.SQLEdition = txtSQLEdition.Text;
+							LanvoBex.Library.clsDBObjects.MailProfile = cmbMailProf.Text;
+							LanvoBex.Library.clsDBObjects.MailOperator = cmbMailOps.Text;
+							LanvoBex.Library.clsDBObjects.MailRecipient = txtMailRecips.Text;
+							LanvoBex.Library.clsDBObjects.RptMgrURL = txtRptMgrURL.Text;
+						} catch (Exception ex) {
+							// the settings stay on screen, so the user can correct them and click [OK] again
+							strTitle = "Unexpected Error";
+							strMessage = "An unexpected error occurred while saving the settings.\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
+							MessageBox.Show(strMessage, strTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+							return;
+						} finally {
+							myDataCommand.Dispose();
+							myConnection.Dispose();
+						}
 
 						// let the configuration tool continue with the install
 						foreach (Window wndOpen in Application.Current.Windows) {
@@ -419,7 +430,8 @@ namespace LanvoBex
 			string strErrMessage = string.Empty;
 
 			try {
-				PrincipalContext ctxDomain = new PrincipalContext(ContextType.Domain);
+				// The context is the AD server that was entered, or else the entered domain.
+				PrincipalContext ctxDomain = new PrincipalContext(ContextType.Domain, string.IsNullOrEmpty(strADserver) ? strDomain : strADserver);
 				GroupPrincipal findAllGrps = new GroupPrincipal(ctxDomain);
 				// The name "*" is a wildcard, so the search returns every group in the domain.
 				findAllGrps.Name = "*";
@@ -608,6 +620,7 @@ namespace LanvoBex
 						// combo box text.
 						getADgrps(txtDomainName.Text, txtADServer.Text);
 						if (!myDataReader.GetSqlString(4).IsNull) cmbADgrps.Text = myDataReader.GetSqlString(4).Value;
+						if (!myDataReader.GetSqlString(5).IsNull) txtOU.Text = myDataReader.GetSqlString(5).Value;
 					} else {
 						rbOther.IsChecked = true;
 					}

@@ -921,13 +921,11 @@ namespace SeldaTecMgr
                         colNameDash = colNameDash + "=";
                     }
 
-                    // Build the header rows.
+                    // Build the header rows. The paragraph and its section are added once; each row is a run in it.
                     para.Inlines.Add(new Run(colName2 + " | " + colName + " | Archived\n"));
                     sec.Blocks.Add(para);
                     doc.Blocks.Add(sec);
                     para.Inlines.Add(new Run(colName2Dash + "=|=" + colNameDash + "=|=========" + "\n"));
-                    sec.Blocks.Add(para);
-                    doc.Blocks.Add(sec);
 
                     // Execute query and add one row per record.
                     sqlPubCmd.CommandText = "SELECT UName AS [User Account], Backupset AS [Backup Set], Archive AS Archived" +
@@ -959,8 +957,6 @@ namespace SeldaTecMgr
                             returnVal = "";
 
                         para.Inlines.Add(new Run(colVal2 + " | " + colVal + " | " + returnVal + "\n"));
-                        sec.Blocks.Add(para);
-                        doc.Blocks.Add(sec);
                     } while (thisRdr.Read());
 
                     thisRdr.Close();

@@ -567,7 +567,7 @@ namespace SeldaTecMgr
          int intFind = strMsg.IndexOf( strFTEXT ) + strFTEXT.Length;
          string strObj = strMsg.Substring( intFind );
 
-         intFind = strObj.IndexOf( "'" ) - 1;
+         intFind = strObj.IndexOf( "'" );
          strObj = strObj.Substring( 0, intFind );
 
          return strObj;

@@ -505,7 +505,7 @@ namespace SeldaTecMgr
             int intStrtPos = strMsg.IndexOf("of component '") + 14;
             string strComponent = strMsg.Substring(intStrtPos);
 
-            intStrtPos = strComponent.IndexOf("'") - 1;
+            intStrtPos = strComponent.IndexOf("'");
 
             strComponent = strComponent.Substring(0, intStrtPos);
 

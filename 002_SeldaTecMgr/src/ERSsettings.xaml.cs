@@ -1591,12 +1591,11 @@ namespace SeldaTecMgr
         private string extractComponent(string strMsg)
         {
             // The component name is read from the server's message. Text after "of component '" is
-            // kept and then cut at one position before the next quote. For "of component 'Abcde'
-            // is", the first step leaves "Abcde' is". The quote is at index 5, so Substring(0, 4)
-            // gives "Abcd".
+            // kept and then cut at the next quote. For "of component 'Abcde' is", the first step
+            // leaves "Abcde' is". The quote is at index 5, so Substring(0, 5) gives "Abcde".
             int pos = strMsg.IndexOf("of component '") + "of component '".Length;
             string strCompo = strMsg.Substring(pos);
-            pos = strCompo.IndexOf("'") - 1;
+            pos = strCompo.IndexOf("'");
             strCompo = strCompo.Substring(0, pos);
 
             return strCompo;
