@@ -47,52 +47,63 @@ namespace LanvoBex
             string strBody = "The SeldaTec account (SeldaTecUser) does not exist. Would you like to create it now?";
             //check to see if SeldaTecUser exists before continuing
             
-            sqlConn.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
-            sqlConn.Open();
-
-            sqlCmd.CommandText = "SELECT loginname FROM master.dbo.syslogins WHERE name LIKE 'SeldaTecUser'";
-            sqlCmd.Connection = sqlConn;
-            
-            dbReader = sqlCmd.ExecuteReader();
-            dbReader.Read();
-            // A missing login always closes the window after the prompt, whether the user answers
-            // Yes or No.
-            if (!dbReader.HasRows)
+            try
             {
-                blnClose = true;                            //b/c if remains false won't create sqlAcct or if true SeldaTecUser 
-                                                            // doesn't exist onLoad, we close window once created
-                drStat = MessageBox.Show(strBody, strTitle, MessageBoxButton.YesNo, 
-                                        MessageBoxImage.Question, 
-                                        MessageBoxResult.No);
-                if (drStat == MessageBoxResult.Yes)
+                sqlConn.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
+                sqlConn.Open();
+
+                sqlCmd.CommandText = "SELECT loginname FROM master.dbo.syslogins WHERE name LIKE 'SeldaTecUser'";
+                sqlCmd.Connection = sqlConn;
+            
+                dbReader = sqlCmd.ExecuteReader();
+                dbReader.Read();
+                // A missing login always closes the window after the prompt, whether the user answers
+                // Yes or No.
+                if (!dbReader.HasRows)
                 {
-                    DBAcct chngAcctPwd = new DBAcct();
-                    chngAcctPwd.ShowDialog();
-
-                    // Must run before isExpressEd and objCreated, which read the fields parseConn
-                    // fills, since the DBAcct dialog may have changed the public connection.
-                    parseConn(LanvoBex.Library.clsConnSettings.strPubConn);    //reparse for possible new Instance
-                    blnIsExpressEd = clsConnSettings.isExpressEd(strInstance, strAuthenti, strSQLAccnt, strPassword);   //SPROC requires *Express
-
-                    //create sqlAcct with current user
-                    if (objCreated(blnIsExpressEd, "User", strRETRO_ERS_ACCOUNT, strObjPath))
+                    blnClose = true;                            //b/c if remains false won't create sqlAcct or if true SeldaTecUser 
+                                                                // doesn't exist onLoad, we close window once created
+                    drStat = MessageBox.Show(strBody, strTitle, MessageBoxButton.YesNo, 
+                                            MessageBoxImage.Question, 
+                                            MessageBoxResult.No);
+                    if (drStat == MessageBoxResult.Yes)
                     {
-                        strBody = "The process SUCCEEDED in creating the SeldaTec account.";
-                        MessageBox.Show(strBody, strTitle, MessageBoxButton.OK, MessageBoxImage.Information);
-                    }
-                    else
-                    {
-                        strBody = "The process FAILED in creating the SeldaTec account.";
-                        MessageBox.Show(strBody, strTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        DBAcct chngAcctPwd = new DBAcct();
+                        chngAcctPwd.ShowDialog();
+
+                        // Must run before isExpressEd and objCreated, which read the fields parseConn
+                        // fills, since the DBAcct dialog may have changed the public connection.
+                        parseConn(LanvoBex.Library.clsConnSettings.strPubConn);    //reparse for possible new Instance
+                        blnIsExpressEd = clsConnSettings.isExpressEd(strInstance, strAuthenti, strSQLAccnt, strPassword);   //SPROC requires *Express
+
+                        //create sqlAcct with current user
+                        if (objCreated(blnIsExpressEd, "User", strRETRO_ERS_ACCOUNT, strObjPath))
+                        {
+                            strBody = "The process SUCCEEDED in creating the SeldaTec account.";
+                            MessageBox.Show(strBody, strTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+                        }
+                        else
+                        {
+                            strBody = "The process FAILED in creating the SeldaTec account.";
+                            MessageBox.Show(strBody, strTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        }
                     }
                 }
-            }
 
-            dbReader.Close();
-            sqlConn.Close();
-            dbReader.Dispose();
-            sqlCmd.Dispose();
-            sqlConn.Dispose();
+                dbReader.Close();
+                sqlConn.Close();
+            }
+            catch (Exception ex)
+            {
+                strBody = "An unexpected error occurred in Window_Loaded() of the Change Password window.\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
+                MessageBox.Show(strBody, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                if (dbReader != null) dbReader.Dispose();
+                sqlCmd.Dispose();
+                sqlConn.Dispose();
+            }
 
             if (blnClose) Close();
         }
@@ -147,10 +158,18 @@ namespace LanvoBex
                     if (pwdNew.Password == pwdConfirm.Password)
                     {
                         //update password via ALTER LOGIN <chgPwdForThisAcct> WITH PASSWORD = '<newPwd>' OLD_PASSWORD = '<oldPwd>'; 
-                        updatePwd(pwdCurr.Password, pwdNew.Password);
-                        title = "Change Password";
-                        body = "Password for RetrERS account was successfully changed.";
-                        blnClose = true;
+                        try
+                        {
+                            updatePwd(pwdCurr.Password, pwdNew.Password);
+                            title = "Change Password";
+                            body = "Password for RetrERS account was successfully changed.";
+                            blnClose = true;
+                        }
+                        catch (Exception ex)
+                        {
+                            // e.g. the new password breaks the server's password policy
+                            MessageBox.Show(ex.Message, "Change Password", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                     else
                     {
@@ -202,11 +221,12 @@ namespace LanvoBex
                     case "Initial Catalog":
                         strDatabase = strValueVbl;
                         break;
-                    // Any Integrated Security key switches to Windows authentication, and its
-                    // value is not read.
+                    // Integrated Security switches to Windows authentication unless it is set to
+                    // false or no.
                     case "Integrated Security":
                         //if NT Auth this boolean prop will == true else
-                        strAuthenti = "WIN";
+                        if (strValueVbl.Trim().ToLower() != "false" && strValueVbl.Trim().ToLower() != "no")
+                            strAuthenti = "WIN";
                         break;
                     case "User Id":
                         strSQLAccnt = strValueVbl;
@@ -493,17 +513,23 @@ namespace LanvoBex
             SqlConnection sqlConn = new SqlConnection();
             SqlCommand sqlCmd = new SqlCommand();
             sqlConn.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
-            sqlConn.Open();
+            try
+            {
+                sqlConn.Open();
 
-            // Doubling single quotes keeps each password inside its T-SQL string literal, so a'b
-            // is sent as 'a''b'.
-            sqlCmd.CommandText = "ALTER LOGIN SeldaTecUser WITH PASSWORD = '" + strNewPwd.Replace("'", "''") + "' OLD_PASSWORD = '" + strOldPwd.Replace("'", "''") + "'";
-            sqlCmd.Connection = sqlConn;
-            sqlCmd.ExecuteNonQuery();
+                // Doubling single quotes keeps each password inside its T-SQL string literal, so a'b
+                // is sent as 'a''b'.
+                sqlCmd.CommandText = "ALTER LOGIN SeldaTecUser WITH PASSWORD = '" + strNewPwd.Replace("'", "''") + "' OLD_PASSWORD = '" + strOldPwd.Replace("'", "''") + "'";
+                sqlCmd.Connection = sqlConn;
+                sqlCmd.ExecuteNonQuery();
 
-            sqlConn.Close();
-            sqlCmd.Dispose();
-            sqlConn.Dispose();
+                sqlConn.Close();
+            }
+            finally
+            {
+                sqlCmd.Dispose();
+                sqlConn.Dispose();
+            }
         }
     }
 }

@@ -327,7 +327,7 @@ namespace LanvoBex
 
                 if (blnSuccess)
                 {
-                    createDataSource(slash + sourceFolderName + slash
+                    blnSuccess = createDataSource(slash + sourceFolderName + slash
                                    + subFolderName);
                 } // END of IF Statement
 
@@ -342,7 +342,7 @@ namespace LanvoBex
                         {
                             publishItem("\\", Path.GetFileName(filePath), "DataSet", slash
                                         + sourceFolderName + slash + subFolderName, "",
-                                         strSourceHidden, true, slash + sourceFolderName + slash + subFolderName, "RetroDS", "");
+                                         "True", true, slash + sourceFolderName + slash + subFolderName, "RetroDS", "");
                         } // END of Inner IF
 
                         strSourceHidden = "False";
@@ -503,8 +503,8 @@ namespace LanvoBex
 
             try
             {
-                // Returns true only when the server creates a new folder; every failure branch
-                // below leaves the result false.
+                // Returns true when the server creates a new folder or it already exists; every
+                // other failure branch below leaves the result false.
                 RptSvr.CreateFolder(folderName, parentPath, props);
                 strCaption = "Create Folder";
                 strMsg = "Folder created: " + folderPath;
@@ -569,6 +569,7 @@ namespace LanvoBex
                 if (ex.Message.IndexOf("AlreadyExists") > -1)
                 {
                     strMsg = "Folder '" + folderPath + "' already exists.";
+                    blnSuccess = true;
                 }
                 else
                 {
@@ -613,8 +614,9 @@ namespace LanvoBex
         } // END of createFolder Method
 
 
-        private void createDataSource(string folderPath)
+        private bool createDataSource(string folderPath)
         {
+            bool blnCreated = true;
             DataSourceDefinition def = new DataSourceDefinition();
             string strCaption = string.Empty;
             string strName = "RetroDS";
@@ -657,6 +659,7 @@ namespace LanvoBex
                             + "DESCRIPTION:\n" + ex.Message;
                     System.Windows.MessageBox.Show(strMsg, strCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                     Close();
+                    blnCreated = false;
                 }
             }
             catch (Exception ex)
@@ -667,7 +670,9 @@ namespace LanvoBex
                        + "DESCRIPTION:\n" + ex.Message;
                 System.Windows.MessageBox.Show(strMsg, strCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 Close();
+                blnCreated = false;
             }
+            return blnCreated;
         } // END of createDataSource Method
 
 
@@ -853,6 +858,7 @@ namespace LanvoBex
                        + "TYPE:\n" + exIO.GetType().ToString() + "\n\n"
                        + "DESCRIPTION:\n" + exIO.Message;
                 System.Windows.MessageBox.Show(strMsg, strCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             catch (Exception ex)
             {
@@ -861,6 +867,7 @@ namespace LanvoBex
                        + "TYPE:\n" + ex.GetType().ToString() + "\n\n"
                        + "DESCRIPTION:\n" + ex.Message;
                 System.Windows.MessageBox.Show(strMsg, strCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             // Take the contents of the Byte array and write it to Reporting Server.

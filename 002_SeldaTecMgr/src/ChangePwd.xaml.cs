@@ -283,15 +283,23 @@ namespace SeldaTecMgr
                if ( pwdNew.Password == pwdConfirm.Password )
                {
                   // Reached only after a connection as SeldaTecUser has opened with the current
-                  // password, and after the new password matches the confirmation. Exceptions from
-                  // this call are not caught in this handler.
-                  updatePwd( pwdCurr.Password, pwdNew.Password );
+                  // password, and after the new password matches the confirmation. A password the
+                  // server rejects, e.g. by its policy, is shown and the window stays open.
+                  try
+                  {
+                     updatePwd( pwdCurr.Password, pwdNew.Password );
 
-                  // Set the message ....
-                  strCaption = "Change Password";
-                  strMsg = "Password for RetrERS account was successfully changed.";
+                     // Set the message ....
+                     strCaption = "Change Password";
+                     strMsg = "Password for RetrERS account was successfully changed.";
 
-                  blnSuccess = true;
+                     blnSuccess = true;
+                  }
+                  catch ( Exception errChng )
+                  {
+                     MessageBox.Show( errChng.Message, "Change Password", MessageBoxButton.OK,
+                                      MessageBoxImage.Hand );
+                  }
                }
                else
                {
@@ -368,7 +376,9 @@ namespace SeldaTecMgr
                   break;
 
                case "Integrated Security":
-                  this.strAuthenti = "WIN";
+                  // Windows authentication unless the key is set to false or no.
+                  if ( strTemp.Trim().ToLower() != "false" && strTemp.Trim().ToLower() != "no" )
+                     this.strAuthenti = "WIN";
                   break;
 
                case "User Id":
@@ -740,22 +750,27 @@ namespace SeldaTecMgr
          SqlCommand cmdChng = new SqlCommand();
 
          conTest.ConnectionString = RetroLibrary.clsConnSettings.strPubConn;
-         conTest.Open();
+         try
+         {
+            conTest.Open();
 
-         // Doubling single quotes keeps a quote inside a password within the T-SQL string literal.
-         // OLD_PASSWORD makes the server check the current password again as part of the change.
-         cmdChng.CommandText = "ALTER LOGIN SeldaTecUser " +
-                               "WITH PASSWORD = '" + strNewPwd.Replace( "'", "''" ) + "' " +
-                               "OLD_PASSWORD = '" + strOldPwd.Replace( "'", "''" ) + "'";
+            // Doubling single quotes keeps a quote inside a password within the T-SQL string literal.
+            // OLD_PASSWORD makes the server check the current password again as part of the change.
+            cmdChng.CommandText = "ALTER LOGIN SeldaTecUser " +
+                                  "WITH PASSWORD = '" + strNewPwd.Replace( "'", "''" ) + "' " +
+                                  "OLD_PASSWORD = '" + strOldPwd.Replace( "'", "''" ) + "'";
 
-         cmdChng.Connection = conTest;
+            cmdChng.Connection = conTest;
 
-         cmdChng.ExecuteNonQuery();
+            cmdChng.ExecuteNonQuery();
 
-         conTest.Close();
-
-         cmdChng.Dispose();
-         conTest.Dispose();
+            conTest.Close();
+         }
+         finally
+         {
+            cmdChng.Dispose();
+            conTest.Dispose();
+         }
 
       }  // End updatePwd().
    }

@@ -41,11 +41,19 @@ namespace SeldaTecMgr
 
         /// <summary>
         /// Executed when the window is loaded.
-        /// Check install directory permissions to ensure there is at least one enabled ACE with target attribute of Everyone.
+        /// Check the permissions of the Manager's files to ensure there is at least one enabled ACE with target attribute of Everyone.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            checkSetPermissions();
+            try
+            {
+                checkSetPermissions();
+            }
+            catch (Exception err)
+            {
+                // e.g. the wizard runs without the right to change the files' access lists
+                MessageBox.Show("The access rights of the Manager's files could not be set.\n\nDESCRIPTION:\n" + err.Message, "Permissions", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         /// <summary>
@@ -181,40 +189,45 @@ namespace SeldaTecMgr
         #region CUSTOM METHODS
 
         /// <summary>
-        /// Check if install directory has an ACE under permission set to Everyone with Modify rights and that both inheritance and propagation are appropriately enabled;
+        /// Check if the Manager's files have an ACE under permission set to Everyone with Modify rights;
         /// Add appropriate ACE if one does not exist
         /// </summary>
         private void checkSetPermissions()
         {
-            bool blnIsDefaulted = false;
-
-            string strExeLoctn = Process.GetCurrentProcess().MainModule.FileName;
-            strExeLoctn = System.IO.Path.GetDirectoryName(strExeLoctn);
-            System.Security.AccessControl.DirectorySecurity DirSec = System.IO.Directory.GetAccessControl(strExeLoctn);
-                
-            foreach (System.Security.AccessControl.FileSystemAccessRule ACE in DirSec.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
+            // Every user may change the Manager's files beside the program, not the program
+            // folder, so nobody but an administrator can replace the program's files.
+            foreach (string strFile in new string[] { "RetroMGRconfig.xml", "ERSshift.xml" })
             {
-                if (ACE.IdentityReference.Value == "Everyone"                     &&
-                    ACE.FileSystemRights.ToString() == "Modify, Synchronize"      &&
-                    ACE.InheritanceFlags.ToString() == "ContainerInherit, ObjectInherit" &&
-                    ACE.PropagationFlags.ToString() == "None" &&
-                    ACE.AccessControlType.ToString() == "Allow")
+                bool blnIsDefaulted = false;
+
+                string strExeLoctn = Process.GetCurrentProcess().MainModule.FileName;
+                strExeLoctn = System.IO.Path.GetDirectoryName(strExeLoctn) + "\\" + strFile;
+                System.Security.AccessControl.FileSecurity DirSec = System.IO.File.GetAccessControl(strExeLoctn);
+                
+                foreach (System.Security.AccessControl.FileSystemAccessRule ACE in DirSec.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
                 {
-                    blnIsDefaulted = true;
+                    if (ACE.IdentityReference.Value == "Everyone"                     &&
+                        ACE.FileSystemRights.ToString() == "Modify, Synchronize"      &&
+                        ACE.InheritanceFlags.ToString() == "None" &&
+                        ACE.PropagationFlags.ToString() == "None" &&
+                        ACE.AccessControlType.ToString() == "Allow")
+                    {
+                        blnIsDefaulted = true;
+                    }
                 }
-            }
 
-            if (!blnIsDefaulted)
-            {
-                System.Security.Principal.SecurityIdentifier NewSI = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
+                if (!blnIsDefaulted)
+                {
+                    System.Security.Principal.SecurityIdentifier NewSI = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
 
-                DirSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(NewSI,
-                            (System.Security.AccessControl.FileSystemRights.Write | System.Security.AccessControl.FileSystemRights.ReadAndExecute | System.Security.AccessControl.FileSystemRights.Modify | System.Security.AccessControl.FileSystemRights.Synchronize),
-                            (System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit),
-                            System.Security.AccessControl.PropagationFlags.None,
-                            System.Security.AccessControl.AccessControlType.Allow));
+                    DirSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(NewSI,
+                                (System.Security.AccessControl.FileSystemRights.Write | System.Security.AccessControl.FileSystemRights.ReadAndExecute | System.Security.AccessControl.FileSystemRights.Modify | System.Security.AccessControl.FileSystemRights.Synchronize),
+                                System.Security.AccessControl.InheritanceFlags.None,
+                                System.Security.AccessControl.PropagationFlags.None,
+                                System.Security.AccessControl.AccessControlType.Allow));
                 
-                System.IO.Directory.SetAccessControl(strExeLoctn, DirSec);
+                    System.IO.File.SetAccessControl(strExeLoctn, DirSec);
+                }
             }
         }
 

@@ -49,10 +49,12 @@ namespace LanvoBex.Library
             {
             bool bolPermSet = false;
             string strRerp = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
-            strRerp = System.IO.Path.GetDirectoryName(strRerp);
+            // Every user may change the connection file beside the program, not the program
+            // folder, so nobody but an administrator can replace the program's files.
+            strRerp = System.IO.Path.GetDirectoryName(strRerp) + "\\SeldaTecconfig.xml";
 
-            DirectorySecurity dirSecurity;
-            dirSecurity = System.IO.Directory.GetAccessControl(strRerp);
+            FileSecurity dirSecurity;
+            dirSecurity = System.IO.File.GetAccessControl(strRerp);
 
             AuthorizationRuleCollection acl = dirSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
             foreach (FileSystemAccessRule rule in acl)
@@ -61,7 +63,7 @@ namespace LanvoBex.Library
                     {
                     if (rule.FileSystemRights.ToString() == "Modify, Synchronize")
                         {
-                        if (rule.InheritanceFlags.ToString() == "ContainerInherit, ObjectInherit")
+                        if (rule.InheritanceFlags.ToString() == "None")
                             {
                             if (rule.PropagationFlags.ToString() == "None")
                                 {
@@ -84,11 +86,10 @@ namespace LanvoBex.Library
                      FileSystemRights.Delete |
                      FileSystemRights.ReadPermissions |
                      FileSystemRights.Synchronize,
-                     InheritanceFlags.ContainerInherit |
-                     InheritanceFlags.ObjectInherit,
+                     InheritanceFlags.None,
                      PropagationFlags.None,
                      AccessControlType.Allow));
-                System.IO.Directory.SetAccessControl(strRerp, dirSecurity);
+                System.IO.File.SetAccessControl(strRerp, dirSecurity);
                 }
             }
 
@@ -105,12 +106,13 @@ namespace LanvoBex.Library
             string strMessage = String.Empty;
             try
                 {
+                // the start folder's own files first, then each subfolder's, through the recursion
+                foreach (string fileInDir in System.IO.Directory.GetFiles(strParentDir, strFindFile))
+                    {
+                    pstrPathFile = fileInDir;
+                    }
                 foreach (string strDir in System.IO.Directory.GetDirectories(strParentDir))
                     {
-                    foreach (string fileInDir in System.IO.Directory.GetFiles(strDir, strFindFile))
-                        {
-                        pstrPathFile = fileInDir;
-                        }
                     strSubDir = searchForFile(strDir, strFindFile);
                     }
                 }
