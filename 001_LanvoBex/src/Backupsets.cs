@@ -438,14 +438,20 @@ namespace LanvoBex {
         // Re-populate the ADusers combo box
         private void hplRefreshUA_Click(object sender, System.Windows.RoutedEventArgs e) {
             using (new LanvoBex.Library.clsIO.waitCursor()) {
-                this.cmbADusers.ItemsSource = null;
-                this.cmbADusers.Items.Clear();
-                if (this.usersResource(strIPAddress) == "Local") {
-                    this.getLocalUsers(strIPAddress);
+                try {
+                    this.cmbADusers.ItemsSource = null;
+                    this.cmbADusers.Items.Clear();
+                    if (this.usersResource(strIPAddress) == "Local") {
+                        this.getLocalUsers(strIPAddress);
+                    }
+                    else if (this.usersResource(strIPAddress) == "AD") {
+                        this.getDomainGrp(strIPAddress);
+                        this.cmbADusers.ItemsSource = this.getUsersList(txtDomain.Text, txtGroup.Text);
+                    }
                 }
-                else if (this.usersResource(strIPAddress) == "AD") {
-                    this.getDomainGrp(strIPAddress);
-                    this.cmbADusers.ItemsSource = this.getUsersList(txtDomain.Text, txtGroup.Text);
+                catch (System.Exception ex) {
+                    // e.g. the local group is missing or the database cannot be reached
+                    System.Windows.MessageBox.Show("An unexpected error occurred in event hplRefreshUA_Click().\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message, "Unexpected Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 }
             }
             // Opens the list afterwards so the refreshed users are shown at once.
@@ -823,9 +829,8 @@ namespace LanvoBex {
             try {
                 sqlCon.ConnectionString = LanvoBex.Library.clsConnSettings.strPubConn;
                 sqlCon.Open();
-                // LIKE matches literally unless a name holds % or _, which then act as wildcards
-                // and can match more than one row.
-                sqlCmd.CommandText = "DELETE FROM tblClientCreds WHERE UName LIKE @UName AND Backupset LIKE @Backupset";
+                // Exact matches, so a name that holds % or _ deletes its own row only.
+                sqlCmd.CommandText = "DELETE FROM tblClientCreds WHERE UName = @UName AND Backupset = @Backupset";
                 sqlCmd.Parameters.AddWithValue("@UName", strUserAccount ?? "");
                 sqlCmd.Parameters.AddWithValue("@Backupset", strBackupsetName ?? "");
                 sqlCmd.Connection = sqlCon;

@@ -1440,7 +1440,7 @@ namespace SeldaTecMgr
                 retroCon.ConnectionString = clsConnSettings.strPubConn;
                 retroCon.Open();
 
-                retroCmd.CommandText = ("DELETE FROM tblClientCreds WHERE UName LIKE @UName AND Backupset LIKE @Backupset");
+                retroCmd.CommandText = ("DELETE FROM tblClientCreds WHERE UName = @UName AND Backupset = @Backupset");
                 retroCmd.Parameters.AddWithValue("@UName", strUserAccount ?? String.Empty);
                 retroCmd.Parameters.AddWithValue("@Backupset", strBackupsetName ?? String.Empty);
 

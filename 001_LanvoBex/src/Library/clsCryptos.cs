@@ -216,6 +216,7 @@ namespace LanvoBex.Library
 
         public static void decrypt(SymmetricAlgorithm saKey, XmlDocument xDoc, string strXMLfile, bool blnSaveChanges)
         {
+            bool blnFailed = false;
             int i = 0;
             string strCaption = "";
             string strMessage = "";
@@ -256,13 +257,14 @@ namespace LanvoBex.Library
                 //Provide details about all other exceptions.
                 strCaption = "Unexpected Error";
                 strMessage = "An unexpected error occurred in the decrypt() method.\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
+                blnFailed = true;
 
                 MessageBox.Show(strMessage, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
-                //Save the in-memory doc to file.
-                if (blnSaveChanges)
+                //Save the in-memory doc to file, unless decryption failed part way.
+                if (blnSaveChanges && !blnFailed)
                     xDoc.Save(strXMLfile);
             }
         }//decrypt()
