@@ -567,7 +567,7 @@ namespace SeldaTecMgr
             {
                 if (blnRowEdited)
                 {
-                    dgBackupsets.EndInit();
+                    // The grid was never put in BeginInit, so only the table's EndInit is called here.
                     datTbl.EndInit();
 
                     // Update the DataBase with changes

@@ -114,8 +114,7 @@ namespace SeldaTecMgr
             {
                 if (txtDBpath.Text.Length > 0)
                 {
-                    createNow();
-
+                    if (createNow())
                     foreach (Window objWindow in Application.Current.Windows)
                     {
                         if (objWindow.GetType() == typeof(ConfigWiz))
@@ -187,7 +186,7 @@ namespace SeldaTecMgr
         /// <summary>
         /// Determine if the INSTANCE can write to the given path.
         /// </summary>
-        private bool pathIsValid(string strPath)
+        private bool pathIsValid(string strPath, bool blnRetry = true)
         {
             SqlConnection objConnection = new SqlConnection();
             SqlCommand objCommand = new SqlCommand();
@@ -209,7 +208,8 @@ namespace SeldaTecMgr
                 objConnection.Open();
 
                 objCommand.CommandText = "DECLARE @Path VARCHAR(8000) " +
-                                         "SET @Path = 'DIR \"' + @DBPath + '\" /B' " +
+                                         // IF EXIST on the folder's entries finds an empty folder too
+                                         "SET @Path = 'IF EXIST \"' + @DBPath + '\\*\" (ECHO Found) ELSE (ECHO File Not Found)' " +
 
                                          "CREATE TABLE #Directories(Valid VARCHAR(8000)) " +
                                          "INSERT INTO #Directories EXEC xp_cmdshell @Path " +
@@ -235,7 +235,8 @@ namespace SeldaTecMgr
             }
             catch (SqlException objSqlEx)
             {
-                if (objSqlEx.Message.IndexOf("SQL Server blocked access to") > -1)
+                // the blocked component is opened for one retry; a second failure is shown
+                if (blnRetry && objSqlEx.Message.IndexOf("SQL Server blocked access to") > -1)
                 {
                     strSqlErr = extractComponent(objSqlEx.Message);
 
@@ -243,7 +244,7 @@ namespace SeldaTecMgr
                                                              this.strSQLAccnt, this.strPassword,
                                                              strSqlErr, false);
 
-                    blnIsValid = pathIsValid(strPath);
+                    blnIsValid = pathIsValid(strPath, false);
 
                     RetroLibrary.clsConnSettings.sqlOpAccess(this.strInstance, this.strAuthenti,
                                                              this.strSQLAccnt, this.strPassword,
@@ -272,8 +273,9 @@ namespace SeldaTecMgr
         /// <summary>
         /// Create new database objects.
         /// </summary>
-        private void createNow()
+        private bool createNow()
         {
+            bool blnAllCreated = false;
             bool blnIsExpressEd = RetroLibrary.clsConnSettings.isExpressEd(this.strInstance, this.strAuthenti,
                                                                            this.strSQLAccnt,this.strPassword);
 
@@ -292,21 +294,28 @@ namespace SeldaTecMgr
                                                             {"Table",     "tblSeldaTecLog"},
                                                             {"Table",     "tmpBackupReports"} };
 
+            // a run that broke off early starts the progress count again
+            intCurrObj = 0;
+
             if (pathIsValid(this.txtDBpath.Text))
             {
                 this.btnContinue.IsEnabled = false;
 
-                for (int intIndex = 0; intIndex < strObjsToCreate.GetLength(0); intIndex++)
+                int intIndex;
+                for (intIndex = 0; intIndex < strObjsToCreate.GetLength(0); intIndex++)
                 {
                     if (objCreated(blnIsExpressEd, strObjsToCreate[intIndex, 0], strObjsToCreate[intIndex, 1]))
                         invokeProgressbar(strObjsToCreate.GetLength(0));
                     else
                         break;
                 }
+                // The window closes either way; the caller is told whether every object was created.
+                blnAllCreated = (intIndex == strObjsToCreate.GetLength(0));
                 this.Close();
             }
             else
                 MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            return blnAllCreated;
         }
 
         /// <summary>
@@ -322,6 +331,8 @@ namespace SeldaTecMgr
                                                            {"Procedure", "uspFetch_BackupSets_by_Date"}, //of: [0] [Object Type],
                                                            {"Procedure", "uspInsert_New_Client_and_Creds"}, //    [1] [Object Name]
                                                            {"Job", "Check_for_New_Backupsets"} };
+
+            intCurrObj = 0;
 
             for (int intIndex = 0; intIndex < strObjsToAlter.GetLength(0); intIndex++)
             {
@@ -362,7 +373,7 @@ namespace SeldaTecMgr
         /// <summary>
         /// Creates a new database object and returns true if successful; false if not.
         /// </summary>
-        private bool objCreated(bool blnIsExpressEd, string strObjType, string strObjName)
+        private bool objCreated(bool blnIsExpressEd, string strObjType, string strObjName, bool blnRetry = true)
         {
             bool blnIsCreated = false;
             MessageBoxResult objResult = MessageBoxResult.None;
@@ -438,15 +449,16 @@ namespace SeldaTecMgr
 
                     MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
-                else if (objSqlEx.Message.IndexOf("SQL Server blocked access to") > -1)
+                else if (blnRetry && objSqlEx.Message.IndexOf("SQL Server blocked access to") > -1)
                 {
+                    // retried once
                     strSqlErr = extractComponent(objSqlEx.Message);
 
                     RetroLibrary.clsConnSettings.sqlOpAccess(this.strInstance, this.strAuthenti,
                                                              this.strSQLAccnt, this.strPassword,
                                                              strSqlErr, false);
 
-                    blnIsCreated = objCreated(blnIsExpressEd, strObjType, strObjName);
+                    blnIsCreated = objCreated(blnIsExpressEd, strObjType, strObjName, false);
 
                     RetroLibrary.clsConnSettings.sqlOpAccess(this.strInstance, this.strAuthenti,
                                                              this.strSQLAccnt, this.strPassword,
