@@ -431,6 +431,10 @@ namespace SeldaTecMgr
             String strTitle = String.Empty;
             String strMsg = String.Empty;
 
+            // A list that is cleared or reloaded only deselects: there is no group to read.
+            if (e.AddedItems.Count == 0)
+                return;
+
             try
             {
                 // SelectedValue is null when a saved group name is not among the items, and
@@ -547,9 +551,8 @@ namespace SeldaTecMgr
             #region tab3
             if (blnCmdStat != false)
             {
-                // Email, path and day-range checks run only when recipients were entered. With an
-                // empty recipient box, blnValidDayRange keeps its initial false, and the save
-                // block below is skipped.
+                // The email check runs only when recipients were entered; the path and day-range
+                // checks run on every save.
                 if (strRecips.Length > 0)
                 {
                     // Remove a trailing semicolon
@@ -558,9 +561,9 @@ namespace SeldaTecMgr
                         strRecips = strRecips.Substring(0, strRecips.Length - 1);
 
                     blnValidEmails = validEmails(strRecips);
-                    blnValidPaths = validPaths();
-                    blnValidDayRange = validDayRange(txtRptDayRange.Text);
                 }
+                blnValidPaths = validPaths();
+                blnValidDayRange = validDayRange(txtRptDayRange.Text);
 
                 if (blnValidEmails == true && blnValidPaths != false && blnValidDayRange == true)
                 {
@@ -587,66 +590,80 @@ namespace SeldaTecMgr
                             "WHERE ConsoleIP LIKE @ConsoleIP";
                     }
 
-                    connSQL.ConnectionString = clsConnSettings.strPubConn;
-                    connSQL.Open();
-                    cmdSQL.CommandText = strCmdText;
-                    cmdSQL.Connection = connSQL;
-                    cmdSQL.Parameters.AddWithValue("@ConsoleIP", strLocalIP ?? "");
-                    cmdSQL.Parameters.AddWithValue("@UserResource", strUserResrc);
-                    cmdSQL.Parameters.AddWithValue("@LocalGroup", Convert.ToString(cmbLocalGrps.SelectedValue));
-                    cmdSQL.Parameters.AddWithValue("@DomainName", txtDomainName.Text);
-                    cmdSQL.Parameters.AddWithValue("@ADserver", txtADServer.Text);
-                    cmdSQL.Parameters.AddWithValue("@ADgroup", Convert.ToString(cmbADgrps.SelectedValue));
-                    cmdSQL.Parameters.AddWithValue("@SeldaTecpath", txtRetroFile1.Text);
-                    cmdSQL.Parameters.AddWithValue("@BackupRptUTX", txtRetroFile2.Text);
-                    cmdSQL.Parameters.AddWithValue("@OpsLogUTX", txtRetroFile3.Text);
+                    try
+                    {
+                        connSQL.ConnectionString = clsConnSettings.strPubConn;
+                        connSQL.Open();
+                        cmdSQL.CommandText = strCmdText;
+                        cmdSQL.Connection = connSQL;
+                        cmdSQL.Parameters.AddWithValue("@ConsoleIP", strLocalIP ?? "");
+                        cmdSQL.Parameters.AddWithValue("@UserResource", strUserResrc);
+                        cmdSQL.Parameters.AddWithValue("@LocalGroup", Convert.ToString(cmbLocalGrps.SelectedValue));
+                        cmdSQL.Parameters.AddWithValue("@DomainName", txtDomainName.Text);
+                        cmdSQL.Parameters.AddWithValue("@ADserver", txtADServer.Text);
+                        cmdSQL.Parameters.AddWithValue("@ADgroup", Convert.ToString(cmbADgrps.SelectedValue));
+                        cmdSQL.Parameters.AddWithValue("@SeldaTecpath", txtRetroFile1.Text);
+                        cmdSQL.Parameters.AddWithValue("@BackupRptUTX", txtRetroFile2.Text);
+                        cmdSQL.Parameters.AddWithValue("@OpsLogUTX", txtRetroFile3.Text);
 
-                    cmdSQL.ExecuteNonQuery();
+                        cmdSQL.ExecuteNonQuery();
 
-                    // The wizard creates tblERSsettings empty: add its single row before the UPDATE
-                    cmdSQL.CommandText = "IF NOT EXISTS (SELECT * FROM tblERSsettings) INSERT INTO tblERSsettings DEFAULT VALUES";
-                    cmdSQL.ExecuteNonQuery();
+                        // The wizard creates tblERSsettings empty: add its single row before the UPDATE
+                        cmdSQL.CommandText = "IF NOT EXISTS (SELECT * FROM tblERSsettings) INSERT INTO tblERSsettings DEFAULT VALUES";
+                        cmdSQL.ExecuteNonQuery();
 
-                    // This UPDATE has no WHERE clause, so it writes every row of tblERSsettings.
-                    // The settings in that table are shared by all consoles, unlike the per-IP
-                    // tblMGRsettings.
-                    strCmdText = "UPDATE tblERSsettings SET " +
-                        "SQLEdition = @SQLEdition, " +
-                        "DBMailProfile = @DBMailProfile, " +
-                        "MailOpName = @MailOpName, " +
-                        "MailRecips = @MailRecips, " +
-                        "RptMgrURL = @RptMgrURL, " +
-                        "RptSvrURL = @RptSvrURL, " +
-                        "RptDayRange = @RptDayRange";
+                        // This UPDATE has no WHERE clause, so it writes every row of tblERSsettings.
+                        // The settings in that table are shared by all consoles, unlike the per-IP
+                        // tblMGRsettings.
+                        strCmdText = "UPDATE tblERSsettings SET " +
+                            "SQLEdition = @SQLEdition, " +
+                            "DBMailProfile = @DBMailProfile, " +
+                            "MailOpName = @MailOpName, " +
+                            "MailRecips = @MailRecips, " +
+                            "RptMgrURL = @RptMgrURL, " +
+                            "RptSvrURL = @RptSvrURL, " +
+                            "RptDayRange = @RptDayRange";
 
-                    cmdSQL.CommandText = strCmdText;
-                    cmdSQL.Parameters.Clear();
-                    cmdSQL.Parameters.AddWithValue("@SQLEdition", txtSQLEdition.Text);
-                    cmdSQL.Parameters.AddWithValue("@DBMailProfile", cmbMailProf.Text);
-                    cmdSQL.Parameters.AddWithValue("@MailOpName", Convert.ToString(cmbMailOps.SelectedValue));
-                    // The raw box text is saved. A trailing semicolon removed for validation is
-                    // still stored here.
-                    cmdSQL.Parameters.AddWithValue("@MailRecips", txtMailRecips.Text);
-                    cmdSQL.Parameters.AddWithValue("@RptMgrURL", txtRptMgrURL.Text);
-                    cmdSQL.Parameters.AddWithValue("@RptSvrURL", txtRptSvrURL.Text);
-                    cmdSQL.Parameters.AddWithValue("@RptDayRange", txtRptDayRange.Text);
-                    cmdSQL.ExecuteNonQuery();
+                        cmdSQL.CommandText = strCmdText;
+                        cmdSQL.Parameters.Clear();
+                        cmdSQL.Parameters.AddWithValue("@SQLEdition", txtSQLEdition.Text);
+                        cmdSQL.Parameters.AddWithValue("@DBMailProfile", cmbMailProf.Text);
+                        cmdSQL.Parameters.AddWithValue("@MailOpName", Convert.ToString(cmbMailOps.SelectedValue));
+                        // The raw box text is saved. A trailing semicolon removed for validation is
+                        // still stored here.
+                        cmdSQL.Parameters.AddWithValue("@MailRecips", txtMailRecips.Text);
+                        cmdSQL.Parameters.AddWithValue("@RptMgrURL", txtRptMgrURL.Text);
+                        cmdSQL.Parameters.AddWithValue("@RptSvrURL", txtRptSvrURL.Text);
+                        cmdSQL.Parameters.AddWithValue("@RptDayRange", txtRptDayRange.Text);
+                        cmdSQL.ExecuteNonQuery();
 
-                    // Record settings to public variables
-                    clsDBObjects.DomainName = txtDomainName.Text;
-                    clsDBObjects.ADServer = txtADServer.Text;
-                    clsDBObjects.OrgUnit = cmbADgrps.Text;
+                        // Record settings to public variables
+                        clsDBObjects.DomainName = txtDomainName.Text;
+                        clsDBObjects.ADServer = txtADServer.Text;
+                        clsDBObjects.OrgUnit = cmbADgrps.Text;
 
-                    clsDBObjects.SQLEdition = txtSQLEdition.Text;
-                    clsDBObjects.MailProfile = cmbMailProf.Text;
-                    clsDBObjects.MailOperator = cmbMailOps.Text;
-                    clsDBObjects.MailRecipient = txtMailRecips.Text;
-                    clsDBObjects.RptMgrURL = txtRptMgrURL.Text;
-                    clsDBObjects.DBName = connSQL.Database;
+                        clsDBObjects.SQLEdition = txtSQLEdition.Text;
+                        clsDBObjects.MailProfile = cmbMailProf.Text;
+                        clsDBObjects.MailOperator = cmbMailOps.Text;
+                        clsDBObjects.MailRecipient = txtMailRecips.Text;
+                        clsDBObjects.RptMgrURL = txtRptMgrURL.Text;
+                        clsDBObjects.DBName = connSQL.Database;
 
-                    connSQL.Close();
-                    cmdSQL.Dispose();
-                    connSQL.Dispose();
+                        connSQL.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        // e.g. a constraint violation or a lost connection; the window stays open
+                        strTitle = "Unexpected Error";
+                        strMsg = "An unexpected error occurred while saving the settings in btnOK_Click().\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
+                        MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
+                    finally
+                    {
+                        cmdSQL.Dispose();
+                        connSQL.Dispose();
+                    }
 
                     // If the setup wizard is open, let it continue following settings completion
                     foreach (System.Windows.Window w in App.Current.Windows)
@@ -786,7 +803,8 @@ namespace SeldaTecMgr
 
             try
             {
-                PrincipalContext objDomain = new PrincipalContext(ContextType.Domain);
+                // The context is the AD server that was entered, or else the entered domain.
+                PrincipalContext objDomain = new PrincipalContext(ContextType.Domain, string.IsNullOrEmpty(strADserver) ? strDomain : strADserver);
 
                 GroupPrincipal objGroup = new GroupPrincipal(objDomain);
                 Principal objmaster = objGroup;
@@ -1452,13 +1470,23 @@ namespace SeldaTecMgr
                     // sqlAccess enables 'show advanced options' and sets the component to 1. The
                     // call with true at 1406 sets both back to 0. That reset runs only after the
                     // retried modObj has returned.
-                    ERSsettings.sqlAccess(strInstance, false);
+                    // A failed sp_configure is reported here, like the other errors of this method.
+                    try
+                    {
+                        ERSsettings.sqlAccess(strInstance, false);
 
-                    // This retry reuses every original argument, so the catalog, command text and
-                    // object type stay the same. Its result becomes this call's result.
-                    blnCmdStat = modObj(blnIsExpressEd, strObjType, strObjName, strCmdText);
+                        // This retry reuses every original argument, so the catalog, command text and
+                        // object type stay the same. Its result becomes this call's result.
+                        blnCmdStat = modObj(blnIsExpressEd, strObjType, strObjName, strCmdText);
 
-                    ERSsettings.sqlAccess(strInstance, true);
+                        ERSsettings.sqlAccess(strInstance, true);
+                    }
+                    catch (Exception exAccess)
+                    {
+                        strMsg = strMsg + "TYPE:\n" + exAccess.GetType().ToString() + "\n\n" +
+                                "DESCRIPTION:\n" + exAccess.Message;
+                        MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
 
                 // SQL Server Timeout Exception
@@ -1623,21 +1651,27 @@ namespace SeldaTecMgr
 
             // Connect to the instance
             connSQL.ConnectionString = strAuthTypeStat;
-            connSQL.Open();
+            try
+            {
+                connSQL.Open();
 
-            cmdSQL.CommandText = strSQL;
-            cmdSQL.Connection = connSQL;
-            // The component name is sent as a parameter, not spliced into the text. A null name is
-            // sent as an empty string.
-            cmdSQL.Parameters.AddWithValue("@CompoName", strCompoName ?? "");
+                cmdSQL.CommandText = strSQL;
+                cmdSQL.Connection = connSQL;
+                // The component name is sent as a parameter, not spliced into the text. A null name is
+                // sent as an empty string.
+                cmdSQL.Parameters.AddWithValue("@CompoName", strCompoName ?? "");
 
-            // Execute the SQL command
-            cmdSQL.ExecuteNonQuery();
+                // Execute the SQL command
+                cmdSQL.ExecuteNonQuery();
 
-            // Dispose unnecessary objects
-            connSQL.Close();
-            cmdSQL.Dispose();
-            connSQL.Dispose();
+                connSQL.Close();
+            }
+            finally
+            {
+                // Dispose unnecessary objects, also when sp_configure fails
+                cmdSQL.Dispose();
+                connSQL.Dispose();
+            }
         }
     }
 }
