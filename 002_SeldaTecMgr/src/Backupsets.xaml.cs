@@ -857,15 +857,18 @@ namespace SeldaTecMgr
                 else
                 {
                     errTxt = "The following unexpected error occurred in setHyperlink() of Backupsets:\n\nTYPE:\n" + ioe.GetType().ToString() + "\n\nDESCRIPTION:\n" + ioe.Message;
+                    MessageBox.Show(errTxt, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             catch (Exception ex)
             {
                 errTxt = "The following unexpected error occurred in setHyperlink() of Backupsets:\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
+                MessageBox.Show(errTxt, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
-                retroRdr.Dispose();
+                if (retroRdr != null)
+                    retroRdr.Dispose();
                 retroCmd.Dispose();
                 retroCon.Dispose();
             }
