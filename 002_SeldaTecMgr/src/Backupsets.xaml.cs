@@ -687,19 +687,26 @@ namespace SeldaTecMgr
         {
             using (clsMousePointers.waitCursor cWait = new clsMousePointers.waitCursor())
             {
-
-                this.cmbADusers.ItemsSource = null;
-                this.cmbADusers.Items.Clear();
-
-                if (this.usersResource(strIPAddress) == "Local")
+                try
                 {
-                    getLocalUsers(strIPAddress);
+                    this.cmbADusers.ItemsSource = null;
+                    this.cmbADusers.Items.Clear();
+
+                    if (this.usersResource(strIPAddress) == "Local")
+                    {
+                        getLocalUsers(strIPAddress);
+                    }
+                    else if (this.usersResource(strIPAddress) == "AD")
+                    {
+                        this.getDomainGrp(strIPAddress);
+
+                        this.cmbADusers.ItemsSource = this.getUsersList(txtDomain.Text, txtGroup.Text);
+                    }
                 }
-                else if (this.usersResource(strIPAddress) == "AD")
+                catch (Exception ex)
                 {
-                    this.getDomainGrp(strIPAddress);
-
-                    this.cmbADusers.ItemsSource = this.getUsersList(txtDomain.Text, txtGroup.Text);
+                    // e.g. the local group is missing or the database cannot be reached
+                    MessageBox.Show("An unexpected error occurred in event hplRefreshUA_Click().\n\nTYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message, "Unexpected Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             this.cmbADusers.IsDropDownOpen = true;

@@ -149,20 +149,29 @@ namespace SeldaTecMgr
             else
                 strConn += "User Id=" + txtSQLAcct.Text + ";Password=" + pwdSQLAcct.Password + ";";
 
-            using (SqlConnection sqlConn = new SqlConnection(strConn))
+            try
             {
-                try
+                using (SqlConnection sqlConn = new SqlConnection(strConn))
                 {
-                    sqlConn.Open();
-                    MessageBox.Show("Test connection succeeded.", strTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                    btnOK.IsEnabled = true;
+                    try
+                    {
+                        sqlConn.Open();
+                        MessageBox.Show("Test connection succeeded.", strTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        btnOK.IsEnabled = true;
+                    }
+                    catch (SqlException SQLexc)
+                    {
+                        btnOK.IsEnabled = SQLexc.Message.IndexOf("Cannot open database") > -1;
+                        if (!btnOK.IsEnabled)
+                            MessageBox.Show(SQLexc.Message, strTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
                 }
-                catch (SqlException SQLexc)
-                {
-                    btnOK.IsEnabled = SQLexc.Message.IndexOf("Cannot open database") > -1;
-                    if (!btnOK.IsEnabled)
-                        MessageBox.Show(SQLexc.Message, strTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
-                }
+            }
+            catch (Exception exConn)
+            {
+                // e.g. a malformed connection string
+                MessageBox.Show(exConn.Message, strTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                btnOK.IsEnabled = false;
             }
         }
 
