@@ -356,7 +356,7 @@ namespace LanvoBex {
                 // flag, set only in RowEditEnding, limits the database update to rows a user has
                 // finished editing, and it is reset after one Update.
                 if (blnRowEdited) {
-                    this.dgBackupsets.EndInit();
+                    // The grid was never put in BeginInit, so only the table's EndInit is called here.
                     datTbl.EndInit();
                     sqlPubAdp.Update(datTbl);
                     blnRowEdited = false;
