@@ -111,16 +111,16 @@ namespace LanvoBex
                 if (txtDBpath.Text.Length > 0)
                 {
                     if (createNow(txtDBpath.Text))
-                    foreach (Window w in Application.Current.Windows)
-                    {
-                        if (w.GetType() == typeof(DBconfigTool))
+                        foreach (Window w in Application.Current.Windows)
                         {
-                            DBconfigTool frmConfig = (DBconfigTool)w;
+                            if (w.GetType() == typeof(DBconfigTool))
+                            {
+                                DBconfigTool frmConfig = (DBconfigTool)w;
 
-                            frmConfig.btnInitDBInstall.Visibility = Visibility.Hidden;
-                            frmConfig.btnSpecAppSettings.IsEnabled = true;
+                                frmConfig.btnInitDBInstall.Visibility = Visibility.Hidden;
+                                frmConfig.btnSpecAppSettings.IsEnabled = true;
+                            }
                         }
-                    }
                 }
                 else
                 {
@@ -225,16 +225,16 @@ namespace LanvoBex
                 if (strPath.Length > 0)
                 {
                     if (createNow(strPath))
-                    foreach (Window w in Application.Current.Windows)
-                    {
-                        if (w.GetType() == typeof(DBconfigTool))
+                        foreach (Window w in Application.Current.Windows)
                         {
-                            DBconfigTool frmConfig = (DBconfigTool)w;
+                            if (w.GetType() == typeof(DBconfigTool))
+                            {
+                                DBconfigTool frmConfig = (DBconfigTool)w;
 
-                            frmConfig.btnInitDBInstall.Visibility = Visibility.Hidden;
-                            frmConfig.btnSpecAppSettings.IsEnabled = true;
+                                frmConfig.btnInitDBInstall.Visibility = Visibility.Hidden;
+                                frmConfig.btnSpecAppSettings.IsEnabled = true;
+                            }
                         }
-                    }
                 }
                 else
                 {

@@ -115,16 +115,16 @@ namespace SeldaTecMgr
                 if (txtDBpath.Text.Length > 0)
                 {
                     if (createNow())
-                    foreach (Window objWindow in Application.Current.Windows)
-                    {
-                        if (objWindow.GetType() == typeof(ConfigWiz))
+                        foreach (Window objWindow in Application.Current.Windows)
                         {
-                            ConfigWiz objConfigWiz = (ConfigWiz)objWindow;
+                            if (objWindow.GetType() == typeof(ConfigWiz))
+                            {
+                                ConfigWiz objConfigWiz = (ConfigWiz)objWindow;
 
-                            objConfigWiz.btnInitDBInstall.Visibility = Visibility.Hidden;
-                            objConfigWiz.btnSpecAppSettings.IsEnabled = true;
+                                objConfigWiz.btnInitDBInstall.Visibility = Visibility.Hidden;
+                                objConfigWiz.btnSpecAppSettings.IsEnabled = true;
+                            }
                         }
-                    }
                 }
                 else
                     MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
