@@ -18,7 +18,6 @@ namespace RetroLibrary
             string strSQLAcct = "";
             string strSQLpwd = "";
             string strPath = clsAppSettings.appPath() + "\\RetroMGRconfig.xml";
-            string[] strNodes = new string[] { "DataSource", "Database", "Authenticaion", "UserID", "Password" };
             XmlDocument xDoc;
 
             xDoc = clsCryptos.accessXML("Decrypt", strPath, false);

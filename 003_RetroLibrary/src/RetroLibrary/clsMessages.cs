@@ -1,6 +1,6 @@
 namespace RetroLibrary
 {
-    // Named by the Manager's using directives; none of its members is called yet.
+    // Named by the Manager's using directives; it has no members of its own.
     public class clsMessages
     {
     }
