@@ -26,10 +26,10 @@ namespace LanvoBex.Library
             IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
             IPAddress[] addr = ipEntry.AddressList;
             // get first IPv4 address
-            foreach (IPAddress a in addr)
+            foreach (IPAddress ipAddress in addr)
             {
-                strTemp = a.ToString();
-                if (a.AddressFamily.ToString() == ProtocolFamily.InterNetwork.ToString())
+                strTemp = ipAddress.ToString();
+                if (ipAddress.AddressFamily.ToString() == ProtocolFamily.InterNetwork.ToString())
                 {
                     if (strAns == "0.0.0.0") strAns = strTemp;
                 }

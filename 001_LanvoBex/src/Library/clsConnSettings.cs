@@ -127,8 +127,8 @@ namespace LanvoBex.Library
             SqlDataReader objRdr = null;
 
             string strCaption = "SQL Server Edition";
-            string strSQLQry = "Data Source=" + strSQLInstance + ";Initial Catalog=master;";
-            string strConn = "";
+            string strConn = "Data Source=" + strSQLInstance + ";Initial Catalog=master;";
+            string strEdition = "";
             string strMssg = "An unexpected error occurred in method isExpressEd().\n\n";
 
             try
@@ -136,10 +136,10 @@ namespace LanvoBex.Library
                 // Here "WIN" selects Windows authentication and anything else means SQL, the
                 // reverse of the test in getConn.
                 if (strAuthType == "WIN")
-                    strSQLQry = strSQLQry + "Integrated Security=SSPI;";
+                    strConn = strConn + "Integrated Security=SSPI;";
                 else
-                    strSQLQry = strSQLQry + "User Id=" + strSQLAcct + ";Password=" + strSQLpwd + ";";
-                objConn.ConnectionString = strSQLQry;
+                    strConn = strConn + "User Id=" + strSQLAcct + ";Password=" + strSQLpwd + ";";
+                objConn.ConnectionString = strConn;
                 objConn.Open();
 
                 objCmd.CommandText = "SELECT SERVERPROPERTY('Edition') AS Edition";
@@ -148,9 +148,9 @@ namespace LanvoBex.Library
                 // The Read result is not checked; SERVERPROPERTY always returns one row.
                 objRdr.Read();
 
-                strConn = objRdr.GetSqlString(0).Value;
+                strEdition = objRdr.GetSqlString(0).Value;
                 // The match is case-sensitive, on the edition text containing "Express".
-                if (strConn.IndexOf("Express") > -1) blnRtnVal = true;
+                if (strEdition.IndexOf("Express") > -1) blnRtnVal = true;
 
                 objRdr.Close();
                 objConn.Close();
@@ -189,18 +189,17 @@ namespace LanvoBex.Library
 			 */
             SqlConnection objConn = new SqlConnection();
             SqlCommand objCmd = new SqlCommand();
-            string strSQLQry = "Data Source=" + strSQLInstance + ";Initial Catalog=master;";
+            string strConn = "Data Source=" + strSQLInstance + ";Initial Catalog=master;";
             string strCompoLit = (strCompoName ?? "").Replace("'", "''");
             // 'show advanced options' is enabled first so that an advanced option can be changed.
             string strSQLCmd = "EXEC sp_configure 'show advanced options', 1 RECONFIGURE EXEC sp_configure '" + strCompoLit + "', 1 RECONFIGURE";
 
 
             if (strAuthType == "WIN")
-                strSQLQry = strSQLQry + "Integrated Security=SSPI;";
+                strConn = strConn + "Integrated Security=SSPI;";
             else
             {
-                string tempSQLQry = strSQLQry;
-                strSQLQry = tempSQLQry + "User Id=" + strSQLAcct + ";Password=" + strSQLpwd + ";";
+                strConn = strConn + "User Id=" + strSQLAcct + ";Password=" + strSQLpwd + ";";
             }
 
             if (blnBlock)
@@ -210,7 +209,7 @@ namespace LanvoBex.Library
                 strSQLCmd = "EXEC sp_configure '" + strCompoLit + "', 0 RECONFIGURE EXEC sp_configure 'show advanced options', 0 RECONFIGURE";
             } // if blnBlock
 
-            objConn.ConnectionString = strSQLQry;
+            objConn.ConnectionString = strConn;
             try
             {
                 objConn.Open();

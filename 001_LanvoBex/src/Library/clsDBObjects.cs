@@ -8,82 +8,82 @@ namespace LanvoBex.Library
     /// </summary>
     public class clsDBObjects
     {
-        public static string strDomainNamesSetting = "";
-        public static string strAcDirServerSetting = "";
-        public static string strOrganizUnitSetting = "";
-        public static string strSQLEditionsSetting = "";
-        public static string strMailProfileSetting = "";
-        public static string strMailOperatoSetting = "";
-        public static string strMailRecipieSetting = "";
-        public static string strRportMgrURLSetting = "";
-        public static string strRetrosDBaseSetting = "";
-        public static string strSQLSevrAcctSetting = "";
-        public static string strSQLAcctPswdSetting = "";
+        public static string strDomainName = "";
+        public static string strADServer = "";
+        public static string strOrgUnit = "";
+        public static string strSQLEdition = "";
+        public static string strMailProfile = "";
+        public static string strMailOperator = "";
+        public static string strMailRecipient = "";
+        public static string strRptMgrURL = "";
+        public static string strDBName = "";
+        public static string strSQLAcct = "";
+        public static string strSQLpwd = "";
 
         public static string DomainName
         {
-            get { return strDomainNamesSetting; }
-            set { strDomainNamesSetting = value; }
+            get { return strDomainName; }
+            set { strDomainName = value; }
         }
 
         public static string ADServer
         {
-            get { return strAcDirServerSetting; }
-            set { strAcDirServerSetting = value; }
+            get { return strADServer; }
+            set { strADServer = value; }
         }
 
         public static string OrgUnit
         {
-            get { return strOrganizUnitSetting; }
-            set { strOrganizUnitSetting = value; }
+            get { return strOrgUnit; }
+            set { strOrgUnit = value; }
         }
 
         public static string SQLEdition
         {
-            get { return strSQLEditionsSetting; }
-            set { strSQLEditionsSetting = value; }
+            get { return strSQLEdition; }
+            set { strSQLEdition = value; }
         }
 
         public static string MailProfile
         {
-            get { return strMailProfileSetting; }
-            set { strMailProfileSetting = value; }
+            get { return strMailProfile; }
+            set { strMailProfile = value; }
         }
 
         public static string MailOperator
         {
-            get { return strMailOperatoSetting; }
-            set { strMailOperatoSetting = value; }
+            get { return strMailOperator; }
+            set { strMailOperator = value; }
         }
 
         public static string MailRecipient
         {
-            get { return strMailRecipieSetting; }
-            set { strMailRecipieSetting = value; }
+            get { return strMailRecipient; }
+            set { strMailRecipient = value; }
         }
 
         public static string RptMgrURL
         {
-            get { return strRportMgrURLSetting; }
-            set { strRportMgrURLSetting = value; }
+            get { return strRptMgrURL; }
+            set { strRptMgrURL = value; }
         }
 
         public static string DBName
         {
-            get { return strRetrosDBaseSetting; }
-            set { strRetrosDBaseSetting = value; }
+            get { return strDBName; }
+            set { strDBName = value; }
         }
 
         public static string SQLAcct
         {
-            get { return strSQLSevrAcctSetting; }
-            set { strSQLSevrAcctSetting = value; }
+            get { return strSQLAcct; }
+            set { strSQLAcct = value; }
         }
 
         public static string SQLpwd
         {
-            get { return strSQLAcctPswdSetting; }
-            set { strSQLAcctPswdSetting = value; }
+            get { return strSQLpwd; }
+            set { strSQLpwd = value; }
         }
 
         /// <summary>

@@ -48,15 +48,15 @@ namespace LanvoBex.Library
         public static void checkSetPermissions()
             {
             bool bolPermSet = false;
-            string strRerp = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string strConfigFile = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
             // Every user may change the connection file beside the program, not the program
             // folder, so nobody but an administrator can replace the program's files.
-            strRerp = System.IO.Path.GetDirectoryName(strRerp) + "\\SeldaTecconfig.xml";
+            strConfigFile = System.IO.Path.GetDirectoryName(strConfigFile) + "\\SeldaTecconfig.xml";
 
-            FileSecurity dirSecurity;
-            dirSecurity = System.IO.File.GetAccessControl(strRerp);
+            FileSecurity fileSecurity;
+            fileSecurity = System.IO.File.GetAccessControl(strConfigFile);
 
-            AuthorizationRuleCollection acl = dirSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
+            AuthorizationRuleCollection acl = fileSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
             foreach (FileSystemAccessRule rule in acl)
                 {
                 if (rule.IdentityReference.Value == "Everyone")
@@ -78,7 +78,7 @@ namespace LanvoBex.Library
             if (bolPermSet != true)
                 {
                 SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                dirSecurity.AddAccessRule(new FileSystemAccessRule(sid,
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(sid,
                      FileSystemRights.ReadData | FileSystemRights.WriteData |
                      FileSystemRights.AppendData | FileSystemRights.ReadExtendedAttributes |
                      FileSystemRights.WriteExtendedAttributes | FileSystemRights.ExecuteFile |
@@ -89,7 +89,7 @@ namespace LanvoBex.Library
                      InheritanceFlags.None,
                      PropagationFlags.None,
                      AccessControlType.Allow));
-                System.IO.File.SetAccessControl(strRerp, dirSecurity);
+                System.IO.File.SetAccessControl(strConfigFile, fileSecurity);
                 }
             }
 
