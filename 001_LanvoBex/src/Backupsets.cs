@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace LanvoBex {
     public partial class Backupsets : System.Windows.Window {
         public static bool blnCancelAcct = false;
@@ -171,7 +173,7 @@ namespace LanvoBex {
             this.dgBackupsets.SelectAll();
             // In the Active view the action archives; in the Archived view it activates, matching
             // the headers shown.
-            if ((this.rdbActive.IsChecked).GetValueOrDefault() && (this.rdbActive.IsChecked).HasValue) {
+            if (this.rdbActive.IsChecked == true) {
                 intArchiveAll = 1;
                 strHeader = "Archive All";
                 strMessage = "This will archive all rows in the grid.";
@@ -573,7 +575,7 @@ namespace LanvoBex {
             try {
                 // IsChecked is a nullable bool. Only an explicit true picks active rows (Archive =
                 // 0); false or null shows archived rows.
-                if ((this.rdbActive.IsChecked).GetValueOrDefault() && (this.rdbActive.IsChecked).HasValue)
+                if (this.rdbActive.IsChecked == true)
                     strDispType += "WHERE Archive = 0 ";
                 else
                     strDispType += "WHERE Archive = 1 ";
@@ -790,24 +792,24 @@ namespace LanvoBex {
         private void delRows() {
             int intRows = this.dgBackupsets.SelectedItems.Count;
             System.Windows.MessageBoxResult result = System.Windows.MessageBoxResult.None;
-            string strBackupSET = "";
+            string strBackupSet = "";
             string strHeader = "Delete Rows";
-            string strBool = "This will delete each selected rows.\n\nAre you sure you want to continue?";
-            string strUsrACCOUNT = "";
+            string strQuestion = "This will delete each selected rows.\n\nAre you sure you want to continue?";
+            string strUsrAccount = "";
 
             if (intRows > 0) {
                 // The default button is No. No keeps the current selection, Cancel clears it, and
                 // only Yes deletes.
-                result = System.Windows.MessageBox.Show(strBool, strHeader, System.Windows.MessageBoxButton.YesNoCancel, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No);
+                result = System.Windows.MessageBox.Show(strQuestion, strHeader, System.Windows.MessageBoxButton.YesNoCancel, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No);
                 if (result == System.Windows.MessageBoxResult.Yes) {
                     foreach (System.Data.DataRowView item in this.dgBackupsets.SelectedItems) {
                         // The column names are the aliases from populateGrid's SELECT, so renaming
                         // an alias there breaks these lookups.
-                        strUsrACCOUNT = System.Data.DataRowExtensions.Field<string>(item.Row, "User Account");
-                        strBackupSET = System.Data.DataRowExtensions.Field<string>(item.Row, "Backup Set");
+                        strUsrAccount = item.Row.Field<string>("User Account");
+                        strBackupSet = item.Row.Field<string>("Backup Set");
                         // Each row is deleted on its own connection. A failure shows a message and
                         // the loop moves on to the next row.
-                        this.delBackupset(strUsrACCOUNT, strBackupSET);
+                        this.delBackupset(strUsrAccount, strBackupSet);
                     }
 
                     this.dgBackupsets.ItemsSource = null;
@@ -947,7 +949,7 @@ namespace LanvoBex {
         }
         // Create a printable document that contains nothing more than what is in dgBackupsets grid
         private System.Windows.Documents.FlowDocument createPrintableDoc() {
-            bool blnRptFormat = false;
+            bool blnArchived = false;
             int intUAwidth = 0;
             int intBSNwidth = 0;
             System.Data.SqlClient.SqlDataReader objDR = null;
@@ -1010,7 +1012,7 @@ namespace LanvoBex {
                     do {
                         strUAname = objDR.GetSqlString(0).Value;
                         strBSname = objDR.GetSqlString(1).Value;
-                        blnRptFormat = objDR.GetSqlBoolean(2).Value;
+                        blnArchived = objDR.GetSqlBoolean(2).Value;
 
                         while (strUAname.Length < intUAwidth) {
                             strUAname += " ";
@@ -1019,7 +1021,7 @@ namespace LanvoBex {
                             strBSname += " ";
                         }
 
-                        if (blnRptFormat) {
+                        if (blnArchived) {
                             strArch = "Archived";
                         }
                         else {

@@ -133,11 +133,11 @@ namespace LanvoBex
 						MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
 			}	// end try
-			catch (Exception src)
+			catch (Exception ex)
 			{
 				strTitle = "Unexpected Error";
 				strMsg = "An unexpected error occurred in the fetchCredentials() method.\n\nTYPE:\n" +
-					src.GetType().ToString() + "\n\nDESCRIPTION:\n" + src.Message;
+					ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
 				MessageBox.Show(strMsg, strTitle,
 					MessageBoxButton.OK, MessageBoxImage.Hand);
 			}	// end catch
@@ -181,11 +181,11 @@ namespace LanvoBex
 
 				}
 			}	// try
-			catch (Exception whiteRbt)
+			catch (Exception ex)
 			{
 				strTitle = "Unexpected Error";
 				strMsg = "The following unexpected error occurred in method pwdsMatch().\n\n" +
-					"TYPE\n" + whiteRbt.GetType().ToString() + "\n\nDESCRIPTION:\n" + whiteRbt.Message;
+					"TYPE\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
 				MessageBox.Show(strMsg, strTitle,
 					MessageBoxButton.OK, MessageBoxImage.Hand);
 			}	// catch

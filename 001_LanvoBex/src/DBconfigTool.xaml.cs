@@ -588,7 +588,7 @@ namespace LanvoBex
                                      };
 
             //verify that DB was created
-            for (int intDBobj = 0; intDBobj < 5; intDBobj++)
+            for (int intDBobj = 0; intDBobj < strDBobj.GetLength(0); intDBobj++)
             {
                 //was obj created?
                 if (objCreated(blnIsExpressEd, strDBobj[intDBobj, 0], strDBobj[intDBobj, 1], strDBobj[intDBobj, 2]))
@@ -608,7 +608,7 @@ namespace LanvoBex
             if (intObjWrn > 0)
             {
                 //one or more objects weren't created
-                strFailedTxt = "The tool by-passed the creation of the following " + intObjWrn.ToString() + " (of " + 5.ToString() + ") database objects:\n\n" + strFailedTxt + "\n";
+                strFailedTxt = "The tool by-passed the creation of the following " + intObjWrn.ToString() + " (of " + strDBobj.GetLength(0).ToString() + ") database objects:\n\n" + strFailedTxt + "\n";
             }
 
             //hide button
@@ -658,8 +658,8 @@ namespace LanvoBex
             string              strErrCap = "Unexpected Error";
             // The domain name appears only in the Active Directory message. Empty shows as
             // "unknown".
-            string              strErrInsp = clsDBObjects.DomainName;
-            string              strErrLst = "Data Source=" + strDataSrc + ";";
+            string              strDomain = clsDBObjects.DomainName;
+            string              strConn = "Data Source=" + strDataSrc + ";";
             string              strErrTxt = "An unexpected error occurred in method objCreated()\n\n";
 
             try
@@ -671,22 +671,22 @@ namespace LanvoBex
                         // Server-level objects connect to master, Agent jobs connect to msdb, and
                         // everything else connects to the configured catalog. An unlisted type
                         // gets no catalog.
-                        strErrLst += "Initial Catalog=master;";
+                        strConn += "Initial Catalog=master;";
                         break;
                     case "User":
-                        strErrLst += "Initial Catalog=master;";
+                        strConn += "Initial Catalog=master;";
                         break;
                     case "Table":
-                        strErrLst += "Initial Catalog=" + strInitCat + ";";
+                        strConn += "Initial Catalog=" + strInitCat + ";";
                         break;
                     case "Procedure":
-                        strErrLst += "Initial Catalog=" + strInitCat + ";";
+                        strConn += "Initial Catalog=" + strInitCat + ";";
                         break;
                     case "Job":
-                        strErrLst += "Initial Catalog=msdb;";
+                        strConn += "Initial Catalog=msdb;";
                         break;
                     case "Encryption":
-                        strErrLst += "Initial Catalog=" + strInitCat + ";";
+                        strConn += "Initial Catalog=" + strInitCat + ";";
                         break;
                     default:
                         break;
@@ -696,12 +696,12 @@ namespace LanvoBex
                 if (strAuthTyp == "SSPI")
                 {
                     //use Windows Auth
-                    strErrLst += "Integrated Security=SSPI;";
+                    strConn += "Integrated Security=SSPI;";
                 }
                 else
                 {
                     //use SQL Auth
-                    strErrLst += "User Id=" + strUsersID + ";Password=" + strPasswrd + ";";
+                    strConn += "User Id=" + strUsersID + ";Password=" + strPasswrd + ";";
                 }
 
                 //verify object type
@@ -716,7 +716,7 @@ namespace LanvoBex
                     using (clsIO.waitCursor wc = new clsIO.waitCursor())
                     {
                         //open connection
-                        objSQLconn.ConnectionString = strErrLst;
+                        objSQLconn.ConnectionString = strConn;
                         objSQLconn.Open();
 
                         //build SQL command
@@ -743,13 +743,13 @@ namespace LanvoBex
                 if (ex.Message.IndexOf("SELECT SAMAccountName") > -1)
                 {
                     //announce domain name
-                    if (strErrInsp == string.Empty) strErrInsp = "unknown";
+                    if (strDomain == string.Empty) strDomain = "unknown";
 
                     //set leader text
                     strErrCap = "Active Directory Connection";
 
                     //set body text
-                    strErrTxt = "Failed to create the stored procedure '" + strObjFriendly + "'. Unable to access the domain's (" + strErrInsp + ") active directory, which is necessary to validate this procedure.\n\nThis is expected behavior if you chose to use local groups, instead of Domain Users.";
+                    strErrTxt = "Failed to create the stored procedure '" + strObjFriendly + "'. Unable to access the domain's (" + strDomain + ") active directory, which is necessary to validate this procedure.\n\nThis is expected behavior if you chose to use local groups, instead of Domain Users.";
 
                     //notify user
                     System.Windows.MessageBox.Show(strErrTxt, strErrCap, MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -35,8 +35,7 @@ namespace LanvoBex
 			string strConnName = "";
 			string strConnVal = "";
 
-			string[] strArray1 = clsConnSettings.strPubConn.Split(';');
-			foreach (string strSetting in strArray1)
+			foreach (string strSetting in clsConnSettings.strPubConn.Split(';'))
 			{
 				intEqual = strSetting.IndexOf('=');
 				if (intEqual > -1)
@@ -86,8 +85,8 @@ namespace LanvoBex
 
 		private void rdbSQL_Checked(object sender, RoutedEventArgs e)
 		{
-			txtSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked ? true : false;
-			pwdSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked ? true : false;
+			txtSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked;
+			pwdSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked;
 
 		}
 
@@ -101,8 +100,8 @@ namespace LanvoBex
 			txtSQLAcct.Text = "";
 			pwdSQLAcct.Password = "";
 
-			txtSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked ? true : false;
-			pwdSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked ? true : false;
+			txtSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked;
+			pwdSQLAcct.IsEnabled = (bool)rdbSQL.IsChecked;
 		}
 
 		private void pwdSQLAcct_PreviewKeyUp(object sender, KeyEventArgs e)
@@ -166,11 +165,11 @@ namespace LanvoBex
 				}
 
 			}
-			catch (Exception src)
+			catch (Exception ex)
 			{
 				strTitle = "Unexpected Error";
 				strMsg = "An unexpected error occurred in event btnOK_Click(().\n\nTYPE:\n" +
-					src.GetType().ToString() + "\n\nDESCRIPTION:\n" + src.Message;
+					ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
 				MessageBox.Show(strMsg, strTitle,
 					MessageBoxButton.OK, MessageBoxImage.Hand);
 
@@ -218,11 +217,11 @@ namespace LanvoBex
                     conn += ";User Id=" + txtSQLAcct.Text + ";Password=" + pwdSQLAcct.Password + ";";
 				}
 			}	// end try
-			catch (Exception src)
+			catch (Exception ex)
 			{
 				strTitle = "Unexpected Error";
 				strMsg = "An unexpected error occurred in method getConnector().\n\nTYPE:\n" +
-					src.GetType().ToString() + "\n\nDESCRIPTION:\n" + src.Message;
+					ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
 				MessageBox.Show(strMsg, strTitle,
 					MessageBoxButton.OK, MessageBoxImage.Hand);
 			}	// end catch
@@ -338,25 +337,25 @@ namespace LanvoBex
 				// re-encrypt the connection settings in the file
 				xmlDoc = clsCryptos.accessXML("Encrypt", strPath, true);
 			}	// end try
-			catch (System.NullReferenceException whiteRbt)
+			catch (System.NullReferenceException nre)
 			{
 				strTitle = "Null Reference";
 				strMsg = "A null reference occurred in the updateConnInfo() method.";
 
 				// A NullReferenceException with the standard message is swallowed without any
 				// notice; only other messages are shown.
-				if (whiteRbt.Message.IndexOf("Object reference not set to an instance of an object") == -1)
+				if (nre.Message.IndexOf("Object reference not set to an instance of an object") == -1)
 				{
-					strMsg += "\n\nTYPE:\n" + whiteRbt.GetType().ToString() + "\n\nDESCRIPTION:\n" + whiteRbt.Message;
+					strMsg += "\n\nTYPE:\n" + nre.GetType().ToString() + "\n\nDESCRIPTION:\n" + nre.Message;
 					MessageBox.Show(strMsg, strTitle,
 						MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
 			}	// end catch
-			catch (Exception src)
+			catch (Exception ex)
 			{
 				strTitle = "Unexpected Error";
 				strMsg = "An unexpected error occurred in method updateConnInfo().\n\nTYPE:\n" +
-					src.GetType().ToString() + "\n\nDESCRIPTION:\n" + src.Message;
+					ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
 				MessageBox.Show(strMsg, strTitle,
 					MessageBoxButton.OK, MessageBoxImage.Hand);
 			}	// end catch

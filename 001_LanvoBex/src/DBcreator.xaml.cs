@@ -72,7 +72,7 @@ namespace LanvoBex
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog fldBrowser = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult v = System.Windows.Forms.DialogResult.None;
+            System.Windows.Forms.DialogResult dlgResult = System.Windows.Forms.DialogResult.None;
 
             // Set initial dialog box properties
             fldBrowser.Description = "Select location to store new database:";
@@ -86,10 +86,10 @@ namespace LanvoBex
                 fldBrowser.SelectedPath = txtDBpath.Text;
             }
             
-            v = fldBrowser.ShowDialog();
+            dlgResult = fldBrowser.ShowDialog();
 
             // Test if user clicked the "OK" button
-            if (v.ToString() == "OK")
+            if (dlgResult == System.Windows.Forms.DialogResult.OK)
             {
                 txtDBpath.Text = fldBrowser.SelectedPath;
                 txtDBpath.ToolTip = fldBrowser.SelectedPath;
@@ -373,9 +373,9 @@ namespace LanvoBex
                     MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
-            catch (Exception em)
+            catch (Exception ex)
             {
-                strMsg = strMsg + em.Message;
+                strMsg = strMsg + ex.Message;
                 MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
@@ -431,7 +431,7 @@ namespace LanvoBex
 
                     // Keep this if..then statement in tact; objCreated() must fire!
                     if (objCreated(blnIsExpressEd, strArry[i, 0], strArry[i, 1], strDBpath))
-                        invokeProgressbar(11);
+                        invokeProgressbar(strArry.GetLength(0));
                     else
                         i = strArry.Length;
                 }
@@ -493,7 +493,7 @@ namespace LanvoBex
             
             UpdateProgressbarDelegate dlgUpdPgb = new UpdateProgressbarDelegate(pgbCreate.SetValue);
             intCurrObj++;
-            double dblPercent = ((double)intCurrObj / (double)intNumObjsToCreate) * 100;
+            double dblPercent = ((double)intCurrObj / intNumObjsToCreate) * 100;
             
             // The call is made through the Dispatcher at Background priority, so the bar redraws
             // between the blocking SQL calls on the UI thread.
@@ -522,7 +522,7 @@ namespace LanvoBex
         {            
             // This method returns true if the database object was successfully created
             bool blnCreated = false;
-            MessageBoxResult v = MessageBoxResult.None;
+            MessageBoxResult msgResult = MessageBoxResult.None;
             SqlConnection sqlConn = new SqlConnection();            
             SqlCommand cmdCreator = new SqlCommand();
             string strCptn = "Unexpected Error";
@@ -626,9 +626,9 @@ namespace LanvoBex
                     {
                         strCptn = "Object " + strObjName;
                         strMsg = "The creation of this object is taking longer than expected. Do you want to continue waiting?\n\nClick [Yes] to continue or click [No] to stop the process.\n\nIf you click [No], this object may need to be created manually. Contact Technical Support if you need assistance.";
-                        v = MessageBox.Show(strMsg, strCptn, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
+                        msgResult = MessageBox.Show(strMsg, strCptn, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
 
-                        if (v == MessageBoxResult.Yes)
+                        if (msgResult == MessageBoxResult.Yes)
                         {
                             intNumTimeouts = 0;
                             blnCreated = objCreated(blnIsExpressEd, strObjType, strObjName, strObjPath);
@@ -641,9 +641,9 @@ namespace LanvoBex
                     MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
-            catch (Exception em)
+            catch (Exception ex)
             {
-                strMsg = strMsg + "TYPE:\n" + em.GetType().ToString() + "\n\nDESCRIPTION:\n" + em.Message;
+                strMsg = strMsg + "TYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
                 MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally

@@ -456,7 +456,7 @@ namespace LanvoBex
             catch (SoapException ex)
             {
                 strCaption = "Object Access Error";
-                strMsg = ex.Detail.InnerText.ToString();
+                strMsg = ex.Detail.InnerText;
                 System.Windows.MessageBox.Show(strMsg, strCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
@@ -620,7 +620,6 @@ namespace LanvoBex
             DataSourceDefinition def = new DataSourceDefinition();
             string strCaption = string.Empty;
             string strName = "RetroDS";
-            string strParent = folderPath;
             string strMsg = string.Empty;
 
 
@@ -646,7 +645,7 @@ namespace LanvoBex
             {
                 // Overwrite is false, so an existing RetroDS stays as it is, including its stored
                 // credentials. An AlreadyExists fault is passed over without a message.
-                RptSvr.CreateDataSource(strName, strParent, false, def, null);
+                RptSvr.CreateDataSource(strName, folderPath, false, def, null);
             }
             catch (SoapException ex)
             {

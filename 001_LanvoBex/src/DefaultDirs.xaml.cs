@@ -52,10 +52,9 @@ namespace LanvoBex
 
         private void copyToClip(string strTitle, string strFolder)
         {
-            string sTitle = strTitle;
             string sMsg = "Path to " + strTitle + " copied to clipboard.";
             System.Windows.Clipboard.SetText(strFolder);
-            MessageBox.Show(sMsg, sTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(sMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace LanvoBex
             string strFilename = itemSelected.Tag.ToString();
 
             Uri loadThis = new Uri("Help/" + strFilename, UriKind.Relative);
-            frameTwo.Navigate(loadThis);
+            frameHelp.Navigate(loadThis);
         }
     }
 }

@@ -181,16 +181,16 @@ namespace LanvoBex
 					}
 				}
 			}
-			catch (PrincipalServerDownException rx) {
+			catch (PrincipalServerDownException pse) {
 				// The branch depends on the text of the exception message, so a message worded
 				// differently falls into the generic branch.
-				if (rx.Message.IndexOf("server could not be contacted") > -1) {
+				if (pse.Message.IndexOf("server could not be contacted") > -1) {
 					strErrTitle = "Server Communication";
 					strErrMessage = "The active directory server could not be contacted.\n\nVerify that the value in the 'Domain Name' box is valid and confirm that your computer is logged into the domain.";
 					MessageBox.Show(strErrMessage, strErrTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				} else {
 					strErrTitle = "Principal Server Exception";
-					strErrMessage = "The following unexpected princial server down exception occurred in event btnADserver_Click():\n\n" + rx.Message;
+					strErrMessage = "The following unexpected princial server down exception occurred in event btnADserver_Click():\n\n" + pse.Message;
 					MessageBox.Show(strErrMessage, strErrTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
 			}
@@ -445,15 +445,15 @@ namespace LanvoBex
 				lGrpMems.Sort();
 				cmbADgrps.ItemsSource = lGrpMems;
 			}
-			catch (PrincipalServerDownException rx) {
-				if (rx.Message.IndexOf("The server could not be contacted") > -1) {
+			catch (PrincipalServerDownException pse) {
+				if (pse.Message.IndexOf("The server could not be contacted") > -1) {
 					strErrTitle = "Active Directory";
 					strErrMessage = "Cannot populate the 'AD Group' dropdown list. Please verify the 'Domain' and 'AD Server' settings, and try again.";
 					tabBackupsetUsers.Focus();
 					MessageBox.Show(strErrMessage, strErrTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 				} else {
 					strErrTitle = "Server Error";
-					strErrMessage = "A server error occurred while executing getADgrps() within the ERSsettings window.\n\nTYPE:\n" + rx.GetType().ToString() + "\n\nDESCRIPTION:\n" + rx.Message;
+					strErrMessage = "A server error occurred while executing getADgrps() within the ERSsettings window.\n\nTYPE:\n" + pse.GetType().ToString() + "\n\nDESCRIPTION:\n" + pse.Message;
 					MessageBox.Show(strErrMessage, strErrTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
 			}

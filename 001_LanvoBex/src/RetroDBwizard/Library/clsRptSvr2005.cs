@@ -88,9 +88,9 @@ namespace RetroDBwizard.Library
                     MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
-            catch (Exception em)
+            catch (Exception ex)
             {
-                if (em.Message.IndexOf("Data is Null") > -1)
+                if (ex.Message.IndexOf("Data is Null") > -1)
                 {
                     strCptn = "Application Settings";
                     strMsg = "The Configuration Tool has detected that the URL to the Report Server has not been provided. This step will not be completed.\n\nPlease review the online FAQ for steps on how to manually deploy the SeldaTec reports.";
@@ -98,7 +98,7 @@ namespace RetroDBwizard.Library
                 }
                 else
                 {
-                    strMsg = strMsg + "TYPE:\n" + em.GetType().ToString() + "\n\nDESCRIPTION:\n" + em.Message;
+                    strMsg = strMsg + "TYPE:\n" + ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
                     MessageBox.Show(strMsg, strCptn, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
