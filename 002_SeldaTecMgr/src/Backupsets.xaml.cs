@@ -106,9 +106,9 @@ namespace SeldaTecMgr
                 toggleMenuOps();
                 setHyperlink();
             }
-            catch (System.Data.SqlClient.SqlException db)
+            catch (System.Data.SqlClient.SqlException sqle)
             {
-                if (db.Message.IndexOf("A network-related or instance-specific error occurred while establishing a connection to SQL Server") > -1)
+                if (sqle.Message.IndexOf("A network-related or instance-specific error occurred while establishing a connection to SQL Server") > -1)
                 {
                     errCaption = "Cannot Open Connection";
                     sqlErrTxt = "Unable to establish a connection to SQL Server. The server is inaccessible. Please check the status of the SQL Server." +
@@ -116,14 +116,14 @@ namespace SeldaTecMgr
 
                     System.Windows.MessageBox.Show(sqlErrTxt, errCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 }
-                else if (db.Message.IndexOf("Login failed. The login is from an untrusted domain and cannot be used with Windows authentication.") > -1)
+                else if (sqle.Message.IndexOf("Login failed. The login is from an untrusted domain and cannot be used with Windows authentication.") > -1)
                 {
                     errCaption = "Login Failed";
-                    sqlErrTxt = db.Message + "\n\nPlease go to the 'Tools' menu and use the mouse pointer to point at 'Database', then point at 'Connection', and click on 'Change'. Change the connection settings to the correct SQL Server, click [OK], and restart the SeldaTec Manager.";
+                    sqlErrTxt = sqle.Message + "\n\nPlease go to the 'Tools' menu and use the mouse pointer to point at 'Database', then point at 'Connection', and click on 'Change'. Change the connection settings to the correct SQL Server, click [OK], and restart the SeldaTec Manager.";
 
                     System.Windows.MessageBox.Show(sqlErrTxt, errCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 }
-                else if (db.Message.IndexOf("Cannot open database") > -1)
+                else if (sqle.Message.IndexOf("Cannot open database") > -1)
                 {
                     sqlErrTxt = "Cannot find the SeldaTec database. Go to the 'Tools' menu and use the mouse pointer to point at 'Database', then point at 'Connection', and click on 'Change'. Change the connection settings to the correct SQL Server, click [OK], and restart the SeldaTec Manager." +
                                 "\n\nIf the SQL Server connection is correct, launch" +
@@ -132,10 +132,10 @@ namespace SeldaTecMgr
 
                     System.Windows.MessageBox.Show(sqlErrTxt, errCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 }
-                else if (db.Message.IndexOf("Login failed for user") > -1)
+                else if (sqle.Message.IndexOf("Login failed for user") > -1)
                 {
                     errCaption = "Login Failed";
-                    sqlErrTxt = db.Message + "\n\nPlease go to the 'Tools' menu and use the mouse pointer to point at 'Database', then point at 'Connection', and click on 'Change'. Change the connection settings to the correct SQL Server, click [OK], and restart the SeldaTec Manager.";
+                    sqlErrTxt = sqle.Message + "\n\nPlease go to the 'Tools' menu and use the mouse pointer to point at 'Database', then point at 'Connection', and click on 'Change'. Change the connection settings to the correct SQL Server, click [OK], and restart the SeldaTec Manager.";
 
                     System.Windows.MessageBox.Show(sqlErrTxt, errCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
 
@@ -143,7 +143,7 @@ namespace SeldaTecMgr
                 else
                 {
                     errCaption = "SQL Error";
-                    sqlErrTxt = "A SQL error occurred in Window_Loaded() of the Backupsets window.\n\nTYPE:\n" + db.GetType().ToString() + "\n\nDESCRIPTION:\n" + db.Message;
+                    sqlErrTxt = "A SQL error occurred in Window_Loaded() of the Backupsets window.\n\nTYPE:\n" + sqle.GetType().ToString() + "\n\nDESCRIPTION:\n" + sqle.Message;
 
                     System.Windows.MessageBox.Show(sqlErrTxt, errCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 }
@@ -222,7 +222,7 @@ namespace SeldaTecMgr
 
         private void mnuEdit_Backupsets_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            this.mnuEdit_Backupsets_SelectAll_Archive.IsChecked = !rdbActive.IsChecked.GetValueOrDefault() && rdbActive.IsChecked.HasValue;
+            this.mnuEdit_Backupsets_SelectAll_Archive.IsChecked = rdbActive.IsChecked == false;
         }
 
 
@@ -243,25 +243,25 @@ namespace SeldaTecMgr
             int intArchiveAll = -1;
             MessageBoxResult rsltMsgBox_AA = MessageBoxResult.None;
             String strCaption = "Select All";
-            String srtMsg_AA = "There are no backup sets to select.";
+            String strMsg_AA = "There are no backup sets to select.";
 
             dgBackupsets.SelectAll();
 
-            if (rdbActive.IsChecked.GetValueOrDefault() && rdbActive.IsChecked.HasValue)
+            if (rdbActive.IsChecked == true)
             {
                 intArchiveAll = 1;
                 strCaption = "Archive All";
-                srtMsg_AA = "This will archive all rows in the grid.";
+                strMsg_AA = "This will archive all rows in the grid.";
             }
             else
             {
                 intArchiveAll = 0;
                 strCaption = "Activate All";
-                srtMsg_AA = "This will activate all rows in the grid.";
+                strMsg_AA = "This will activate all rows in the grid.";
             }
 
-            srtMsg_AA += "\n\nDo you want to continue?";
-            rsltMsgBox_AA = MessageBox.Show(srtMsg_AA, strCaption, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+            strMsg_AA += "\n\nDo you want to continue?";
+            rsltMsgBox_AA = MessageBox.Show(strMsg_AA, strCaption, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 
             if (rsltMsgBox_AA == MessageBoxResult.Yes)
             {
@@ -332,14 +332,14 @@ namespace SeldaTecMgr
         {
             String errCaption = "";
             String errTxt = "";
-            String appPath = clsAppSettings.appPath() + "\\RetroMGRconfig.xml";
+            String strConfigFile = clsAppSettings.appPath() + "\\RetroMGRconfig.xml";
             System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
 
             try
             {
                 if (clsCryptos.xmlStatus() == "E")
                 {
-                    xDoc = clsCryptos.accessXML("Decrypt", appPath, true);
+                    xDoc = clsCryptos.accessXML("Decrypt", strConfigFile, true);
 
                     errCaption = "Decryption";
                     errTxt = "WARNING:\nThe database connection information is now stored in a" +
@@ -351,7 +351,7 @@ namespace SeldaTecMgr
                 }
                 else
                 {
-                    xDoc = clsCryptos.accessXML("Encrypt", appPath, true);
+                    xDoc = clsCryptos.accessXML("Encrypt", strConfigFile, true);
 
                     errCaption = "Encryption";
                     errTxt = "The database connection information has been" +
@@ -1026,7 +1026,7 @@ namespace SeldaTecMgr
             try
             {
                 // Check to see if "active" or "archive" is being filtered.
-                if (rdbActive.IsChecked.GetValueOrDefault() && rdbActive.IsChecked.HasValue)
+                if (rdbActive.IsChecked == true)
                     sqlCmdTxt = sqlCmdTxt + "WHERE Archive = 0 ";
                 else
                     sqlCmdTxt = sqlCmdTxt + "WHERE Archive = 1 ";
@@ -1148,9 +1148,9 @@ namespace SeldaTecMgr
 
             foreach (object member in (System.Collections.IEnumerable)members)
             {
-                DirectoryEntry x = new DirectoryEntry(member);
+                DirectoryEntry deMember = new DirectoryEntry(member);
 
-                cmbADusers.Items.Add(x.Name);
+                cmbADusers.Items.Add(deMember.Name);
             }
 
             retroRdr.Close();
@@ -1405,14 +1405,14 @@ namespace SeldaTecMgr
 
         private void delRows()
         {
-            int delRows = dgBackupsets.SelectedItems.Count; // Row count
+            int intSelRows = dgBackupsets.SelectedItems.Count; // Row count
             MessageBoxResult messageBoxResult = MessageBoxResult.None;
             String backupsetName = "";
             String errCap = "Delete Rows";
             String errMsg = "This will delete each selected rows.\n\nAre you sure you want to continue?";
             String userAcct = "";
 
-            if (delRows > 0)
+            if (intSelRows > 0)
             {
                 messageBoxResult = MessageBox.Show(errMsg, errCap, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.No);
 

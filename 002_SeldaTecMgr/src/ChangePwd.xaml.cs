@@ -77,7 +77,7 @@ namespace SeldaTecMgr
       {
          // Local variable declarations ....
          bool blnExit = false,
-              blnCreated = false;
+              blnIsExpressEd = false;
 
          MessageBoxResult msbResult = MessageBoxResult.None;
 
@@ -130,13 +130,13 @@ namespace SeldaTecMgr
                // Parse connection and set module-level toggle variables ....
                parseConn( RetroLibrary.clsConnSettings.strPubConn );
 
-               blnCreated = RetroLibrary.clsConnSettings.isExpressEd( strInstance,
+               blnIsExpressEd = RetroLibrary.clsConnSettings.isExpressEd( strInstance,
                                                                       strAuthenti,
                                                                       strSQLAccnt,
                                                                       strPassword );
 
                // Show success or failure ....
-               if ( objCreated( blnCreated, "User", strRETRO_ERS_ACCOUNT, strDDL ) == true )
+               if ( objCreated( blnIsExpressEd, "User", strRETRO_ERS_ACCOUNT, strDDL ) == true )
                {
                   strMsg = "The process SUCCEEDED in creating the SeldaTec account.";
 
@@ -348,8 +348,8 @@ namespace SeldaTecMgr
          string[] strConn = strConnection.Split( ';' );
 
 
-         // Defaults to SQL authentication. Any "Integrated Security" key switches to WIN, whatever
-         // its value, so "Integrated Security=False" still counts as WIN.
+         // Defaults to SQL authentication. An "Integrated Security" key switches to WIN unless its
+         // value is false or no.
          strAuthenti = "SQL";
 
          // Read each property.
@@ -413,7 +413,7 @@ namespace SeldaTecMgr
          string strCaption = "Unexpected Error",
                 strErrObj = "",
                 strErrMsg = "An unexpected error occurred in method objCreated()\n\n",
-                strMsg = "Data Source=" + strInstance + ";" +
+                strConn = "Data Source=" + strInstance + ";" +
                          "Initial Catalog=master;";
 
 
@@ -425,14 +425,14 @@ namespace SeldaTecMgr
          {
             // Build the connection for the chosen authentication mode ....
             if ( strAuthenti == "WIN" )
-               strMsg = strMsg + "Integrated Security=SSPI;";
+               strConn = strConn + "Integrated Security=SSPI;";
             else
-               strMsg = strMsg + "User Id=" + strSQLAccnt + ";" +
+               strConn = strConn + "User Id=" + strSQLAccnt + ";" +
                         "Password=" + strPassword + ";";
 
 
             // Invoke the command to create the object ....
-            conTest.ConnectionString = strMsg;
+            conTest.ConnectionString = strConn;
             // The catalog is always master, whatever database the shared connection names. The
             // credentials come from the fields set by parseConn.
             conTest.Open();

@@ -117,11 +117,11 @@ namespace SeldaTecMgr
                         ((Backupsets)wind).refreshGrid();
                 }
             }
-            catch (Exception src)
+            catch (Exception ex)
             {
                 strTitle = "Unexpected Error";
                 strMsg = "An unexpected error occurred in event btnOK_Click().\n\nTYPE:\n" +
-                    src.GetType().ToString() + "\n\nDESCRIPTION:\n" + src.Message;
+                    ex.GetType().ToString() + "\n\nDESCRIPTION:\n" + ex.Message;
                 MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
             finally

@@ -95,7 +95,7 @@ namespace SeldaTecMgr
 
             objResult = objFolderBrowser.ShowDialog();
 
-            if (objResult.ToString() == "OK")
+            if (objResult == systemWinForms.DialogResult.OK)
             {
                 this.txtDBpath.Text = objFolderBrowser.SelectedPath;
                 this.txtDBpath.ToolTip = objFolderBrowser.SelectedPath;

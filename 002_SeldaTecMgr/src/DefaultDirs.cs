@@ -30,7 +30,7 @@ namespace SeldaTecMgr
             this.copyToClip("Installation Folder", this.txtInstallDir.Text);
         }
 
-        private void btnRptsDir_Click(object sender, RoutedEventArgs e)
+        private void btnIP_Click(object sender, RoutedEventArgs e)
         {
             this.copyToClip("IP Address", this.txtIP.Text);
         }
@@ -46,11 +46,10 @@ namespace SeldaTecMgr
         /// </summary>
         private void copyToClip(string strTitle, string strFolder)
         {
-            string strMsgCap = strTitle;
             string strMsg = "Path to " + strTitle + " copied to clipboard.";
 
             Clipboard.SetText(strFolder);
-            MessageBox.Show(strMsg, strMsgCap, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show(strMsg, strTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
     }
 }

@@ -476,7 +476,7 @@ namespace SeldaTecMgr
             bool blnValidPaths = true;
             bool blnValidDayRange = false;
 
-            MessageBoxResult i = MessageBoxResult.None;
+            MessageBoxResult msgResult = MessageBoxResult.None;
 
             SqlConnection connSQL = new SqlConnection();
             SqlCommand cmdSQL = new SqlCommand();
@@ -726,9 +726,9 @@ namespace SeldaTecMgr
                             strTitle = "Application Settings";
                             strMsg = "Changes made to the application settings may require a restart of SeldaTec Manager before the changes can be applied. Do you want to restart the Manager now?";
 
-                            i = MessageBox.Show(strMsg, strTitle, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
+                            msgResult = MessageBox.Show(strMsg, strTitle, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
 
-                            if (i == MessageBoxResult.Yes)
+                            if (msgResult == MessageBoxResult.Yes)
                             {
                                 // The restart starts a new copy of this executable first and only
                                 // then shuts the current application down.

@@ -76,11 +76,9 @@ namespace SeldaTecMgr
                 {
                     Backupsets window = (Backupsets)win;
 
-                    bool? xbool = window.rdbActive.IsChecked;
-         
                     // Archive is 0 only when the Active option is checked; unchecked or null
                     // searches archived records.
-                    if (xbool == true && xbool != null)
+                    if (window.rdbActive.IsChecked == true)
                         intArchiveVal = 0;
                     else
                         intArchiveVal = 1;

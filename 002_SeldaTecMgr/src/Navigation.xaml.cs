@@ -22,7 +22,7 @@ namespace SeldaTecMgr
             string tagValue = itemSelected.Tag.ToString();
         
             Uri uriPage = new Uri("Help/" + tagValue, UriKind.Relative);
-            frameTwo.Navigate(uriPage);
+            frameHelp.Navigate(uriPage);
         }
     }
 }
