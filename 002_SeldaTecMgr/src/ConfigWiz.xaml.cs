@@ -200,11 +200,11 @@ namespace SeldaTecMgr
             {
                 bool blnIsDefaulted = false;
 
-                string strExeLoctn = Process.GetCurrentProcess().MainModule.FileName;
-                strExeLoctn = System.IO.Path.GetDirectoryName(strExeLoctn) + "\\" + strFile;
-                System.Security.AccessControl.FileSecurity DirSec = System.IO.File.GetAccessControl(strExeLoctn);
+                string strFilePath = Process.GetCurrentProcess().MainModule.FileName;
+                strFilePath = System.IO.Path.GetDirectoryName(strFilePath) + "\\" + strFile;
+                System.Security.AccessControl.FileSecurity fileSec = System.IO.File.GetAccessControl(strFilePath);
                 
-                foreach (System.Security.AccessControl.FileSystemAccessRule ACE in DirSec.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
+                foreach (System.Security.AccessControl.FileSystemAccessRule ACE in fileSec.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
                 {
                     if (ACE.IdentityReference.Value == "Everyone"                     &&
                         ACE.FileSystemRights.ToString() == "Modify, Synchronize"      &&
@@ -220,13 +220,13 @@ namespace SeldaTecMgr
                 {
                     System.Security.Principal.SecurityIdentifier NewSI = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
 
-                    DirSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(NewSI,
+                    fileSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(NewSI,
                                 (System.Security.AccessControl.FileSystemRights.Write | System.Security.AccessControl.FileSystemRights.ReadAndExecute | System.Security.AccessControl.FileSystemRights.Modify | System.Security.AccessControl.FileSystemRights.Synchronize),
                                 System.Security.AccessControl.InheritanceFlags.None,
                                 System.Security.AccessControl.PropagationFlags.None,
                                 System.Security.AccessControl.AccessControlType.Allow));
                 
-                    System.IO.File.SetAccessControl(strExeLoctn, DirSec);
+                    System.IO.File.SetAccessControl(strFilePath, fileSec);
                 }
             }
         }

@@ -1250,7 +1250,7 @@ namespace SeldaTecMgr
             
             dlgResult = dlgOpenFile.ShowDialog();
 
-            if (dlgResult.ToString() == "OK")
+            if (dlgResult == System.Windows.Forms.DialogResult.OK)
             { 
                 controlTxt.Text = dlgOpenFile.FileName;
                 controlTxt.ToolTip = dlgOpenFile.FileName;
@@ -1393,11 +1393,8 @@ namespace SeldaTecMgr
             SqlCommand cmdSQL = new SqlCommand();
 
             string strTitle = "Unexpected Error";
-            string strInstance = "";
-            string strAuthTypeStat = RetroLibrary.clsConnSettings.strPubConn;
-
-            // Prepare for modification
-            String adsPath = RetroLibrary.clsDBObjects.DomainName;
+            string strCompoName = "";
+            string strConn = RetroLibrary.clsConnSettings.strPubConn;
 
             // Set up error, confirmation messages
             string strMsg = "An unexpected error occurred in modObj() of the Application Settings window.\n\n";
@@ -1408,22 +1405,22 @@ namespace SeldaTecMgr
                 switch (strObjType)
                 {
                     case "Database":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=master;";
+                        strConn = strConn + "Initial Catalog=master;";
                         break;
                     case "User":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=master;";
+                        strConn = strConn + "Initial Catalog=master;";
                         break;
                     case "Table":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=" + pstrDBName + ";";
+                        strConn = strConn + "Initial Catalog=" + pstrDBName + ";";
                         break;
                     case "Procedure":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=" + pstrDBName + ";";
+                        strConn = strConn + "Initial Catalog=" + pstrDBName + ";";
                         break;
                     case "Job":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=msdb;";
+                        strConn = strConn + "Initial Catalog=msdb;";
                         break;
                     case "Encryption":
-                        strAuthTypeStat = strAuthTypeStat + "Initial Catalog=" + pstrDBName + ";";
+                        strConn = strConn + "Initial Catalog=" + pstrDBName + ";";
                         break;
                 }
 
@@ -1431,7 +1428,7 @@ namespace SeldaTecMgr
                 using (clsMousePointers.waitCursor waiting = new clsMousePointers.waitCursor())
                 {
                     // Connect to the instance
-                    connSQL.ConnectionString = strAuthTypeStat;
+                    connSQL.ConnectionString = strConn;
                     connSQL.Open();
 
                     // Set up the SQL command
@@ -1464,22 +1461,22 @@ namespace SeldaTecMgr
                 if (ex.Message.IndexOf("SQL Server blocked access") > -1)
                 {
                     // Disable the blocked access temporarily
-                    strInstance = extractComponent(ex.Message);
+                    strCompoName = extractComponent(ex.Message);
 
                     // Turns the component on so the same command can be retried. With false,
                     // sqlAccess enables 'show advanced options' and sets the component to 1. The
-                    // call with true at 1406 sets both back to 0. That reset runs only after the
+                    // call with true below sets both back to 0. That reset runs only after the
                     // retried modObj has returned.
                     // A failed sp_configure is reported here, like the other errors of this method.
                     try
                     {
-                        ERSsettings.sqlAccess(strInstance, false);
+                        ERSsettings.sqlAccess(strCompoName, false);
 
                         // This retry reuses every original argument, so the catalog, command text and
                         // object type stay the same. Its result becomes this call's result.
                         blnCmdStat = modObj(blnIsExpressEd, strObjType, strObjName, strCmdText);
 
-                        ERSsettings.sqlAccess(strInstance, true);
+                        ERSsettings.sqlAccess(strCompoName, true);
                     }
                     catch (Exception exAccess)
                     {
