@@ -13,7 +13,7 @@ namespace SeldaTecMgr
         public PurgeData()
         {
             InitializeComponent();
-            dtpPurgeBefore.SelectedDate = DateTime.Today.AddDays(-90);
+            dtpPurgeBefore.SelectedDate = DateTime.Today.AddDays(-RetroLibrary.clsAppSettings.intMAINTENANCE_DAYS);
         }
 
         private void btnPurge_Click(object sender, RoutedEventArgs e)
