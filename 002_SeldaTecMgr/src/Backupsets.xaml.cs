@@ -585,7 +585,7 @@ namespace SeldaTecMgr
 
         private void rdbActive_Checked(object sender, RoutedEventArgs e)
         {
-            String errMsg = "Unexpected Error";
+            String errCaption = "Unexpected Error";
             String errTxt = "An unexpected error occurred in event rdbActive_Checked()." +
                         "\n\n";
 
@@ -601,12 +601,12 @@ namespace SeldaTecMgr
             {
                 if (nre.Message != "Object reference not set to an instance of an object.")
                 {
-                    errMsg = "Null Reference";
+                    errCaption = "Null Reference";
                     errTxt = "The following unexpected Null reference occurred in" +
                                 "\nprivate void rdbActive_Checked():" +
                                 "\n\n" + nre.Message;
 
-                    MessageBox.Show(errTxt, errMsg, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(errTxt, errCaption, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             catch (Exception ex)
@@ -614,7 +614,7 @@ namespace SeldaTecMgr
                 errTxt = "TYPE:\n" + ex.GetType().ToString() +
                             "\n\nDESCRIPTION:\n" + ex.Message;
 
-                MessageBox.Show(errTxt, errMsg, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(errTxt, errCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
